@@ -1,0 +1,440 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System;
+
+using Soneta.Business;
+using Soneta.Kadry;
+using Soneta.Kalend;
+using Soneta.Place;
+using Soneta.Tools;
+using Soneta.Types;
+
+namespace dorbenor.timetracking.place.Nieobecnosci
+{
+    public partial class NaliczanieOkolicznosciowyExt : NaliczanieUrlop
+    {
+        public NaliczanieOkolicznosciowyExt(WypElement element, WypSkladnik składnik) : base(element, składnik, false) { }
+
+        internal NaliczanieOkolicznosciowyExt(WypElement element, WypSkladnik składnik, bool logOnly) : base(element, składnik, logOnly) { }
+
+        protected override bool GetPrzeliczajElementyWWalucie() => throw new NotSupportedException("Soneta.Place.NaliczanieOkolicznosciowy.GetPrzeliczajElementyWWalucie");
+        /// <summary>
+        /// Sums per-element bases into three outputs: czas1 is the hourly rate of elements taken at
+        /// nominal value, czas2 the hourly rate of averaged elements over worked hours, and dni the
+        /// same averaged amounts per worked day.
+        /// </summary>
+        protected virtual void LiczPodstawy(FromTo okres, CzasDni norma, CzasDni praca, out double czas1, out double czas2, out double dni)
+        {
+            czas1 = 0.0;
+            czas2 = 0.0;
+            dni = 0.0;
+            int priorytet = Element.Definicja.Algorytm.Priorytet;
+            double wspolczynnik = -1.0;
+            bool wgDatyWyplaty = Składnik.Module.Config.Nieobecności.UrlopOkolicznościowy.WgDatyWypłaty;
+            object[] objArray = new object[1] { wgDatyWyplaty ? CoreTools.TranslateIgnore("Tak") : (object)CoreTools.TranslateIgnore("Nie") };
+            Log.WriteLine("Elementy 'wliczać' wg daty wypłaty: {0}", objArray);
+            List<WypElement> list = new List<WypElement>();
+            // Only non-reversal elements whose algorithm priority is lower than the current
+            // element's are taken, which keeps elements calculated later out of this base.
+            IEnumerable<WypElement> source1 = new SubTable(Module.WypElementy.WgPracownik[Pracownik], okres).Cast<WypElement>().Where<WypElement>((Func<WypElement, bool>)(e => !e.RozliczenieStorna && priorytet > e.Definicja.Algorytm.Priorytet));
+            if (!wgDatyWyplaty)
+            {
+                list.AddRange((IEnumerable<WypElement>)source1);
+            }
+            else
+            {
+                // With the pay-date option, period-settled and coefficient-rule elements are still
+                // picked by period, while current and three-month elements are picked by pay date.
+                list.AddRange(source1.Where<WypElement>((Func<WypElement, bool>)(e => WlicznyWgOkresu(e, okres))));
+                // This second query can return an element already added by the first, in which
+                // case that element is counted twice.
+                list.AddRange(new SubTable(Module.WypElementy.WgDaty[Pracownik], okres).Cast<WypElement>().Where<WypElement>((Func<WypElement, bool>)(e => !e.RozliczenieStorna)).Where<WypElement>((Func<WypElement, bool>)(e => WlicznyWgDaty(e, okres))));
+            }
+            foreach (WypElement wypElement in list)
+            {
+                bool flag = false;
+                bool rozliczane = false;
+                bool indywidualnie = false;
+                bool zero = false;
+                DefinicjaElementu definicja = this.PodstawaUrlopu(wypElement);
+                switch (this.PodstawaUrlopu(definicja).Typ)
+                {
+                    case TypPodstawyUrlopu.ObecnaRozliczanieOkresowe:
+                        rozliczane = true;
+                        break;
+                    case TypPodstawyUrlopu.Obecna:
+                        if (definicja.Nieobecnosci.Urlop.WspolczynnikTyp == TypWspolczynnikaUrlopu.StalaWartosc)
+                        {
+                            zero = true;
+                            break;
+                        }
+                        flag = true;
+                        break;
+                    case TypPodstawyUrlopu.Wynagrodzenia3M:
+                        flag = true;
+                        break;
+                    case TypPodstawyUrlopu.ZasadyWspolczynnikaUrlopu:
+                        // Monthly-rate staff are treated like averaged elements; any other rate
+                        // type goes through the individual coefficient.
+                        if (this.Pracownik[wypElement.Okres.To].Etat.Zaszeregowanie.RodzajStawki == RodzajStawkiZaszeregowania.Miesięczna)
+                        {
+                            flag = true;
+                            break;
+                        }
+                        indywidualnie = true;
+                        break;
+                }
+                using (Log.IncrementIndent())
+                {
+                    Log.WriteLine("Element: {0}", (object)wypElement.ToLog());
+                    using (Log.IncrementIndent())
+                    {
+                        if (zero)
+                        {
+                            Log.WriteLine("Wchodzi w wartości zero");
+                        }
+                        else
+                        {
+                            // An averaged element falls back to nominal value when there are no
+                            // worked days, because dividing by zero days is not possible.
+                            if (rozliczane || indywidualnie || flag && praca.Dni == 0)
+                            {
+                                if (flag)
+                                    Log.WriteLine("Wchodzi wg wartości nominalnej (dni pracy==0)");
+                                else
+                                    Log.WriteLine("Wchodzi wg wartości nominalnej");
+                                double podstawa;
+                                Time time;
+                                WyliczWartośćElementu(wypElement, norma.Czas, false, out podstawa, out time);
+                                Log.WriteLine("Wartość: {0}/{1}", (object)podstawa, (object)time);
+                                if (indywidualnie)
+                                {
+                                    // The value -1 marks the coefficient as not yet computed, so
+                                    // it is computed at most once per call and reused for later
+                                    // elements.
+                                    if (wspolczynnik == -1.0)
+                                        wspolczynnik = this.Wylicz_Wspolczynnik(list, priorytet, okres);
+                                    podstawa = podstawa * wspolczynnik;
+                                    Log.WriteLine("Po przeliczeniu: {0}", (object)podstawa);
+                                }
+                                // A zero element time gives a zero hourly rate instead of a
+                                // division by zero.
+                                double podstawaWg = time == Time.Zero ? 0.0 : podstawa / time.TotalHours;
+                                Log.WriteLine("Podstawa/h: {0}", (object)podstawaWg);
+                                czas1 += podstawaWg;
+                            }
+                            else if (flag)
+                            {
+                                Log.WriteLine("Element: {0}", (object)wypElement.ToLog());
+                                double num = (double)wypElement.Wartosc;
+                                Log.WriteLine("Wartość: {0}", (object)num);
+                                // Piecework components are removed from the element value before
+                                // averaging; when their sum is zero the value is unchanged.
+                                double d = (double)wypElement[RodzajSkładnikaWypłaty.Akordy].Cast<WypSkladnik>().Sum<WypSkladnik>((Func<WypSkladnik, Decimal>)(s => s.Wartosc));
+                                if (d != 0.0)
+                                {
+                                    Log.WriteLine("Korekta dla składników rozliczanych: {0}", (object)d);
+                                    num -= d;
+                                    Log.WriteLine("Wartość po korekcie: {0}", (object)num);
+                                }
+                                double podstawaWg = praca.Czas == Time.Zero ? 0.0 : num / praca.Czas.TotalHours;
+                                Log.WriteLine("Podstawa/h: {0}", (object)podstawaWg);
+                                czas2 += podstawaWg;
+                                podstawaWg = praca.Dni == 0 ? 0.0 : num / (double)praca.Dni;
+                                Log.WriteLine("Podstawa/dni: {0}", (object)podstawaWg);
+                                dni += podstawaWg;
+                            }
+                            // Period-settled and individually rated elements also add their
+                            // deviation amount to the averaged parts, after their nominal value
+                            // was added to czas1.
+                            if (rozliczane || indywidualnie)
+                            {
+                                double num = (double)OdchyłkiUrlop(wypElement);
+                                Log.WriteLine("Wartość odchyłek: {0}", (object)num);
+                                double podstawaWg = praca.Czas == Time.Zero ? 0.0 : num / praca.Czas.TotalHours;
+                                Log.WriteLine("Podstawa/h: {0}", (object)podstawaWg);
+                                czas2 += podstawaWg;
+                                podstawaWg = praca.Dni == 0 ? 0.0 : num / (double)praca.Dni;
+                                Log.WriteLine("Podstawa/dni: {0}", (object)podstawaWg);
+                                dni += podstawaWg;
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Computes the occasional-leave bases for one pay component: worked time is the month's
+        /// work minus downtime plus the extra zone correction, and the result is stored only when
+        /// logOnly is false.
+        /// </summary>
+        public override void NaliczPodstawy()
+        {
+            Log.WriteLine("NALICZANIE PODSTAW URLOPU OKOLICZNOŚCIOWEGO");
+            Log.WriteLine("PRACOWNIK:               {0}", (object)this.Pracownik);
+            if (this.Element is WypElementNieobecność)
+                Log.WriteLine("NIEOBECNOŚĆ:             {0}", (object)((WypElementNieobecność)this.Element).Nieobecność.Definicja.Nazwa);
+            Log.WriteLine("ROZLICZANY OKRES:        {0}", (object)this.Składnik.Okres);
+            // The year threshold is compared against 2004, so every period ending in 2004 or later
+            // takes the combined-base path and skips the hours/days comparison.
+            bool rok1_2024 = this.Składnik.Okres.To.Year >= 2004;
+            using (Log.IncrementIndent())
+            {
+                double db1;
+                double db2;
+                double db3;
+                FromTo okresZatrudnienia = this.OkresZatrudnienia(this.Składnik.Okres.From);
+                Log.WriteLine("Okres zatrudnienia:      {0}", (object)okresZatrudnienia);
+                // Employment is intersected with the calendar month of the period start, so norms
+                // and worked time cover only employed days in that month.
+                FromTo okres = okresZatrudnienia * (FromTo)new YearMonth(this.Składnik.Okres.From);
+                Log.WriteLine("Zatrudnienie w miesiącu: {0}", (object)okres);
+                CzasDni norma = this.Pracownik.Czasy.Norma(okres);
+                Log.WriteLine("Norma czasu pracy:       {0}/{1}", (object)norma.Czas, (object)norma.Dni);
+                CzasDni pracowany = this.Pracownik.Czasy.Praca(okres);
+                // Downtime is subtracted only when a zone definition with this exact name exists;
+                // otherwise worked time stays uncorrected.
+                DefinicjaStrefy stref1 = KalendModule.GetInstance((ISessionable)this.Pracownik).DefinicjeStref.WgNazwy["$Przestój"];
+                if (stref1 != null)
+                {
+                    CzasDni czasDni = this.Pracownik.Czasy.Praca(okres, stref1);
+                    pracowany = pracowany - czasDni;
+                    Log.WriteLine("Przestój:                {0}/{1}", (object)czasDni.Czas, (object)czasDni.Dni);
+                }
+                Log.WriteLine("Czas przepracowany:      {0}/{1}", (object)pracowany.Czas, (object)pracowany.Dni);
+                // Adds the net time of the WP/OWP/NDO/ONG/PNDW zones and a day count derived from
+                // it; the correction can be negative and lower worked time.
+                CzasDni czasDni1 = this.DoliczGodzinyPracyUbs(okres, 1, pracowany.Czas);
+                pracowany = new CzasDni(pracowany.Czas + czasDni1.Czas, pracowany.Dni + czasDni1.Dni);
+                Log.WriteLine("Czas przepracowany po przeliczeniu UBS:      {0}/{1}", (object)pracowany.Czas, (object)pracowany.Dni);
+                Log.WriteLine("Wyliczanie podstaw");
+                using (Log.IncrementIndent())
+                    this.LiczPodstawy(okres, norma, pracowany, out db1, out db2, out db3);
+
+                Log.WriteLine("Podstawa wg aktualnej:   {0}", (object)db1);
+                Log.WriteLine("Podstawa 'wliczaj':      {0}/{1}", (object)db2, (object)db3);
+                CzasDni czasDni2;
+                if (this.Nieobecność == null)
+                {
+                    czasDni2 = CzasDni.Empty;
+                }
+                else
+                {
+                    czasDni2 = OkresNieobecności.Norma(this.Pracownik.Czasy.KalkPlanu, this.Nieobecność, this.Składnik.Okres);
+                    Log.WriteLine("Norma w okresie nieobecności:  {0}/{1}", (object)czasDni2.Czas, (object)czasDni2.Dni);
+                }
+                // Hourly and daily variants of the averaged base scaled by the absence norm; for
+                // example 20 per hour over 16 hours gives 320, and 150 per day over 2 days gives
+                // 300, so the hourly variant wins.
+                double d1 = db2 * czasDni2.Czas.TotalHours;
+                double d2 = db3 * (double)czasDni2.Dni;
+                bool zawszeWgDni = this.ZawszeWgDni;
+                // The comparison lines are logged only for periods before the year threshold,
+                // matching the branch that still chooses between hours and days.
+                bool flag = !rok1_2024 ? true : false;
+                if (flag)
+                {
+                    Log.WriteLine("Wybór metody (czas/dni):  {0}/{1}", (object)d1, (object)d2);
+                    Log.WriteLine("Elementy 'wliczać':       {0}", (object)(zawszeWgDni ? "zawsze wg dni" : "wg korzystniejszej czas/dni"));
+                }
+                // A negative sum of the current and averaged bases is reset to zero for both
+                // parts, so a negative correction cannot yield a negative base; db3 is left
+                // unchanged.
+                if (rok1_2024 && (db1 + db2 < 0.0) )
+                {
+                    Log.WriteLine("Wyzerowano ujemnę podstawę({0})", db1 + db2);
+                    db1 = 0.0;
+                    db2 = 0.0;
+                }
+                Log.WriteLine("Podsumowanie");
+
+                using (Log.IncrementIndent())
+                {
+                    // This condition mirrors the storage branches below so the summary logs the
+                    // same split that is written to the component.
+                    if (rok1_2024 || !zawszeWgDni && d1 > d2)
+                    {
+                        Log.WriteLine("Podstawa razem:  {0}", (db1 + db2));
+                    }
+                    else
+                    {
+                        Log.WriteLine("Podstawa ~czas:  {0}", (db1));
+                        Log.WriteLine("Podstawa ~dni:   {0}", (object)db3);
+                    }
+                    Log.WriteLine("Czas:  {0}", (object)czasDni2.Czas);
+                    Log.WriteLine("Dni:   {0}", (object)czasDni2.Dni);
+                }
+                if (!this.logOnly)
+                {
+                    // Without an absence record there is no absence norm, so only the combined
+                    // base is stored and time and days on the component are not touched.
+                    if (this.Nieobecność == null)
+                    {
+                        this.Składnik.Podstawa1 = new Soneta.Types.DoubleCy(db1 + db2);
+                    }
+                    else
+                    {
+                        this.Składnik.Czas = czasDni2.Czas;
+                        this.Składnik.Dni = czasDni2.Dni;
+                        if (rok1_2024)
+                        {
+                            this.Składnik.Podstawa1 = new Soneta.Types.DoubleCy(db1 + db2);
+                            this.Składnik.Podstawa2 = (Soneta.Types.DoubleCy)0M;
+                        }
+                        else if (zawszeWgDni || d1 <= d2)
+                        {
+                            this.Składnik.Podstawa1 = new Soneta.Types.DoubleCy(db1);
+                            this.Składnik.Podstawa2 = new Soneta.Types.DoubleCy(db3);
+                        }
+                        else
+                        {
+                            this.Składnik.Podstawa1 = new Soneta.Types.DoubleCy(db1 + db2);
+                            this.Składnik.Podstawa2 = (Soneta.Types.DoubleCy)0.0M;
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Only the first month of the range is used as a key, so the dictionary holds a single
+        /// entry and is used for logging. maxMies is not read.
+        /// </summary>
+        private CzasDni DoliczGodzinyPracyUbs(FromTo okres, int maxMies, Time czasOrginalny)
+        {
+            YearMonth yearMonth1 = okres.ToYearMonth();
+            Time zero = Time.Zero;
+            Dictionary<YearMonth, Time> dictionary = new Dictionary<YearMonth, Time>()
+            {
+              {
+                yearMonth1,
+                Time.Zero
+              }
+            };
+            Time time;
+            foreach (Date date1 in okres)
+            {
+                DzienPracy dzienPracy = this.Pracownik.DniPracy[date1];
+                if (dzienPracy != null)
+                {
+                    time = Time.Zero;
+                    foreach (StrefaPracy strefa in dzienPracy.Strefy)
+                    {
+                        if (strefa != null)
+                        {
+                            // WP and ONG reduce the extra time and OWP, NDO and PNDW increase it;
+                            // a zone with another code has no effect.
+                            if (strefa.Definicja.Kod == "WP")
+                            {
+                                zero -= strefa.Czas;
+                                time -= strefa.Czas;
+                            }
+                            if (strefa.Definicja.Kod == "OWP")
+                            {
+                                zero += strefa.Czas;
+                                time += strefa.Czas;
+                            }
+                            if (strefa.Definicja.Kod == "NDO")
+                            {
+                                zero += strefa.Czas;
+                                time += strefa.Czas;
+                            }
+                            if (strefa.Definicja.Kod == "ONG")
+                            {
+                                zero -= strefa.Czas;
+                                time -= strefa.Czas;
+                            }
+                            if (strefa.Definicja.Kod == "PNDW")
+                            {
+                                zero += strefa.Czas;
+                                time += strefa.Czas;
+                            }
+                        }
+                    }
+
+                    dictionary[yearMonth1] = dictionary[yearMonth1] + time;
+                }
+            }
+            Log.WriteLine("");
+            Log.WriteLine("Zliczamy strefy dodatkowe UBS niewliczane do czasu pracy:");
+            Log.WriteLine("Wliczane miesiące");
+            using (Log.IncrementIndent())
+            {
+                foreach (KeyValuePair<YearMonth, Time> keyValuePair in dictionary)
+                {
+                    Log log = Log;
+                    string msg = "{0}: {1}";
+                    object[] objArray = new object[2];
+                    int index1 = 0;
+                    YearMonth key = keyValuePair.Key;
+                    CultureInfo culture = new CultureInfo("pl-PL");
+                    string format = (string)null;
+                    IFormatProvider provider = (IFormatProvider)culture;
+                    objArray[index1] = (object)key.ToString(format, provider);
+                    objArray[1] = (object)keyValuePair.Value;
+                    log.WriteLine(msg, objArray);
+                }
+            }
+            Time time1 = czasOrginalny + zero;
+            Log.WriteLine("Razem czas przepracowany UBS: {0} + {1} = {2}", (object)czasOrginalny, (object)zero, (object)time1);
+            Log.WriteLine("");
+            // A full-time day is 8 hours scaled by the employee's working-time fraction, for
+            // example 8 h × 0.5 = 4 h.
+            Time time2 = new Time(8, 0) * (double)this.Pracownik[okres.From].Etat.Wymiar;
+            double num1 = 0.0;
+            // Days are the extra time divided by that daily length, rounded; for example 12 h over
+            // 8 h gives 1.5, which Math.Round's default to-even mode turns into 2. With zero days
+            // the result is 0.
+            if (time2 > Time.Zero)
+                num1 = Math.Round((double)(zero / time2), 0);
+            // The rounded double is parsed back as text under the current culture, so a formatted
+            // value such as a negative zero or a large value can affect the parse.
+            int int32 = int.Parse(num1.ToString());
+            return new CzasDni(zero, int32);
+        }
+
+        /// <summary>
+        /// The leave-base settings are read from the definition's absence/leave section, which
+        /// decides how each element enters the base.
+        /// </summary>
+        protected override Soneta.Place.PodstawaUrlopu PodstawaUrlopu(DefinicjaElementu definicja) => definicja.Nieobecnosci.Urlop;
+
+        protected override bool WgCzasuPracy() => throw new NotSupportedException("Soneta.Place.NaliczanieOkolicznosciowy.WgCzasuPracy");
+
+        protected override bool WgDatyWypłaty() => throw new NotSupportedException("Soneta.Place.NaliczanieOkolicznosciowy.WgDatyWypłaty");
+
+        private bool WlicznyWgDaty(WypElement e, FromTo okres)
+        {
+            DefinicjaElementu definicja = this.PodstawaUrlopu(e);
+            switch (this.PodstawaUrlopu(definicja).Typ)
+            {
+                case TypPodstawyUrlopu.Obecna:
+                case TypPodstawyUrlopu.Wynagrodzenia3M:
+                    return true;
+                default:
+                    return false;
+            }
+        }
+
+        private bool WlicznyWgOkresu(WypElement e, FromTo okres)
+        {
+            DefinicjaElementu definicja = this.PodstawaUrlopu(e);
+            switch (this.PodstawaUrlopu(definicja).Typ)
+            {
+                case TypPodstawyUrlopu.ObecnaRozliczanieOkresowe:
+                case TypPodstawyUrlopu.ZasadyWspolczynnikaUrlopu:
+                    return true;
+                default:
+                    return false;
+            }
+        }
+
+        /// <summary>
+        /// Read from module configuration each time, with no caching.
+        /// </summary>
+        public bool ZawszeWgDni => this.Składnik.Module.Config.Nieobecności.UrlopOkolicznościowy.ZawszeWgDni;
+    }
+}

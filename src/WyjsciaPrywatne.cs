@@ -1,0 +1,36 @@
+using Soneta.Kalend;
+using Soneta.Place;
+using Soneta.Types;
+using System.Linq;
+
+namespace dorbenor.timetracking.place
+{
+    public static class WyjsciaPrywatne
+    {
+        /// <summary>
+        /// Sets the deduction for private exits: the total ZWP zone time in the component's period,
+        /// valued at the code-norm hourly rate.
+        /// </summary>
+        public static void PotracenieWyjsciePrywatne(ref WypSkladnik skladnik, WypElementDodatekAutomatyczny element)
+        {
+            KalendModule kalendModule = KalendModule.GetInstance(element.Session);
+            DefinicjaStrefy defStrefyWyjsciePrywatne = kalendModule.DefinicjeStref.WgKodu["ZWP"].FirstOrDefault();
+            // With no ZWP definition the component is left untouched.
+            if (defStrefyWyjsciePrywatne == null) return;
+            var arrayPracaMianowana = element.Pracownik.DniPracy[skladnik.Okres]
+                .Where(x => x.Strefy.Count(y => y.Definicja == defStrefyWyjsciePrywatne) > 0);
+            Time potrzymanie = Time.Zero;
+
+            foreach (var dniArray in arrayPracaMianowana)
+            {
+                foreach (var item in dniArray.Strefy)
+                {
+                    if (item.Definicja == defStrefyWyjsciePrywatne)
+                        potrzymanie += item.Czas;
+                }
+            }
+            skladnik.Podstawa1 = Tools.PodstawaNormaKodeksowa(element);
+            skladnik.Czas = potrzymanie;
+        }
+    }
+}
