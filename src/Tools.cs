@@ -3,7 +3,6 @@ using Soneta.Business;
 using Soneta.Kadry;
 using Soneta.Kalend;
 using Soneta.Place;
-using Soneta.Tools.Bool;
 using Soneta.Types;
 using System;
 using System.Collections.Generic;

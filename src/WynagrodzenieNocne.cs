@@ -20,7 +20,7 @@ namespace dorbenor.timetracking.place
             {
                 skladnik.Podstawa1 = Tools.PodstawaNormaKodeksowa(element);
                 skladnik.Podstawa1 += Tools.DodatekDoPostawyDodatek(element, element.Okres);
-                skladnik.Czas = Nadgodziny.NocneWylicz.Nocne(element.Okres, element.Pracownik);
+                skladnik.Czas = NadgodzinyOkres.NocneWylicz.Nocne(element.Okres, element.Pracownik);
                 skladnik.Procent = new Soneta.Types.Percent(9, 30);
             }
             else

@@ -2,8 +2,6 @@ using Soneta.Business;
 using Soneta.Kadry;
 using Soneta.Place;
 using Soneta.Types;
-using TimeTrackin.Model;
-using Soneta.Place.PlaceModule;
 using dorbenor.timetracking.place;
 using dorbenor.timetracking.place.Nadgodziny;
 using dorbenor.timetracking.Extensions;
@@ -17,7 +15,7 @@ namespace dorbenor.timetracking.place
 
             // Daily settlement reads only the element's own day-based overtime summary; the other
             // branch sums monthly periods over the year.
-            if(new TimeTrackinPlaceConfig(skladnik.Session).NadgodzinyRodzajRozliczen == TimeTrackin.NadgodzinyRozliczanie.Doba)
+            if(new TimeTrackinPlaceConfig(skladnik.Session).NadgodzinyRodzajRozliczen == Enum.RodzajRozliczen.WgDaty)
             {
             //fix wypłaty PLACE
             skladnik.Podstawa1 = Tools.PodstawaNormaKodeksowa(element);
@@ -26,7 +24,7 @@ namespace dorbenor.timetracking.place
             skladnik.Procent = new Percent(1, 2);
 
 
-            Nadgodziny.ZestawienieNadgodzin nadgodzinaDoba = dorbenor.timetracking.place.Nadgodziny.NadgodzinyWylicz.NadgodzinyDobaOkres(element, skladnik);
+            NadgodzinyOkres.ZestawienieNadgodzin nadgodzinaDoba = dorbenor.timetracking.place.Nadgodziny.NadgodzinyWylicz.NadgodzinyDobaOkres(element, skladnik);
             // Czas is replaced here, not added to, so a single summary sets the hours.
             skladnik.Czas = nadgodzinaDoba.N50;
 
@@ -60,7 +58,7 @@ namespace dorbenor.timetracking.place
         public static void WyliczWynagrodzenie100(ref WypSkladnik skladnik, WypElement element)
         {
 
-            if(new TimeTrackinPlaceConfig(skladnik.Session).NadgodzinyRodzajRozliczen == TimeTrackin.NadgodzinyRozliczanie.Doba)
+            if(new TimeTrackinPlaceConfig(skladnik.Session).NadgodzinyRodzajRozliczen == Enum.RodzajRozliczen.WgDaty)
             {
 
             //fix wypłaty PLACE
@@ -69,7 +67,7 @@ namespace dorbenor.timetracking.place
             // Percent(1) gives the 100% premium rate.
             skladnik.Procent = new Percent(1);
             
-            Nadgodziny.ZestawienieNadgodzin nadgodzinaDoba = dorbenor.timetracking.place.Nadgodziny.NadgodzinyWylicz.NadgodzinyDobaOkres(element, skladnik);
+            NadgodzinyOkres.ZestawienieNadgodzin nadgodzinaDoba = dorbenor.timetracking.place.Nadgodziny.NadgodzinyWylicz.NadgodzinyDobaOkres(element, skladnik);
             skladnik.Czas = nadgodzinaDoba.N100;
 
             }

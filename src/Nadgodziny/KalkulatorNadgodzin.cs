@@ -9,6 +9,7 @@ namespace dorbenor.timetracking.place.Nadgodziny
     using Soneta.Kalend;
     using System.Diagnostics;
     using Microsoft.Extensions.DependencyInjection;
+    using dorbenor.timetracking.place.NadgodzinyOkres;
 
     public class KalkulatorNadgodzin : ModuleBase, ISessionable
     {
@@ -522,7 +523,7 @@ namespace dorbenor.timetracking.place.Nadgodziny
                                         }
                                     }
 
-                                    if (config.NadgodzinySobotaRozliczenie == default(NadgodzinySobotaRozliczenieEnum))
+                                    if (config.NadgodzinySobotaRozliczenie == default(dorbenor.timetracking.place.Enum.NadgodzinySobotaRozliczenie))
                                     {
                                         // Saturday, or a day with definition DW-5, in the default
                                         // Saturday setting: hours that together with NDO stay

@@ -540,7 +540,7 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
                                     }
                                     // With the "do not convert" Saturday setting, all such time is
                                     // paid at 100%.
-                                    if (timeTrackinPlaceConfig.NadgodzinySobotaRozliczenie == NadgodzinySobotaRozliczenie.NiePrzeliczaj)
+                                    if (timeTrackinPlaceConfig.NadgodzinySobotaRozliczenie == Enum.NadgodzinySobotaRozliczenie.Zawsze100)
                                     {
                                         zestawienieNadgodzin.n100 += czas;
                                         Log100(date, czas, "");
@@ -987,7 +987,7 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
                     // Before ZniesienieLimtuSwiat at most one non-Sunday holiday per week lowers
                     // the norm. From that date 999 stands for no limit.
                     int limit = (czesc.From < KalkulatorNadgodzin.ZniesienieLimtuSwiat ? 1 : 999);
-                    double doLimitu = Math.Min(limit, swietaTygodnia);
+                    double doLimitu = System.Math.Min(limit, swietaTygodnia);
                     base.Log.WriteLine("{0}, święta: {1}, do limitu: {2} (limit: {3})", new object[] { czesc, swietaTygodnia, doLimitu, (limit == 999 ? "brak" : limit.ToString()) });
                     if (doLimitu <= 0)
                     {
@@ -1051,7 +1051,7 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
                 // A split is made only when the calendar object changes and its overtime settings
                 // are not the same, checked through the non-public "ToSamo" method. If that method
                 // cannot be found, InvokeMethod returns null and the cast to bool throws.
-                if (poprzednia != null && poprzednia.Etat.Kalendarz != historia.Etat.Kalendarz && !(bool)KalkulatorNadgodzin.InvokeMethod<Nadgodziny>(poprzednia.Etat.Kalendarz.Nadgodziny, "ToSamo", new object[] { historia.Etat.Kalendarz.Nadgodziny }))
+                if (poprzednia != null && poprzednia.Etat.Kalendarz != historia.Etat.Kalendarz && !(bool)KalkulatorNadgodzin.InvokeMethod(poprzednia.Etat.Kalendarz.Nadgodziny, "ToSamo", new object[] { historia.Etat.Kalendarz.Nadgodziny }))
                 {
                     periods = periods.Add(historia.Aktualnosc.From);
                 }

@@ -20,6 +20,7 @@ namespace dorbenor.timetracking.place.Nieobecnosci
         internal NaliczanieOkolicznosciowyExt(WypElement element, WypSkladnik składnik, bool logOnly) : base(element, składnik, logOnly) { }
 
         protected override bool GetPrzeliczajElementyWWalucie() => throw new NotSupportedException("Soneta.Place.NaliczanieOkolicznosciowy.GetPrzeliczajElementyWWalucie");
+        protected override bool GetWgDatyKursu(WypElement element, NaliczanieUrlop.WgDatyKursuArgs args) => this.Module.Config.Nieobecności.UrlopOkolicznościowy.WgDatyKursu;
         /// <summary>
         /// Sums per-element bases into three outputs: czas1 is the hourly rate of elements taken at
         /// nominal value, czas2 the hourly rate of averaged elements over worked hours, and dni the
@@ -389,7 +390,7 @@ namespace dorbenor.timetracking.place.Nieobecnosci
             // 8 h gives 1.5, which Math.Round's default to-even mode turns into 2. With zero days
             // the result is 0.
             if (time2 > Time.Zero)
-                num1 = Math.Round((double)(zero / time2), 0);
+                num1 = System.Math.Round((double)(zero / time2), 0);
             // The rounded double is parsed back as text under the current culture, so a formatted
             // value such as a negative zero or a large value can affect the parse.
             int int32 = int.Parse(num1.ToString());

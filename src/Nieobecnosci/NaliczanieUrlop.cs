@@ -625,7 +625,7 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                 }
                 throw new UnexpectedValueException((Soneta.Business.IRow)current, "Rodzaj");
             }
-            return Math.Max(num1 - num2, 0.0M) - num3;
+            return System.Math.Max(num1 - num2, 0.0M) - num3;
         }
 
         public bool Wylicz_PodstawaDni(
@@ -1545,14 +1545,14 @@ namespace dorbenor.timetracking.place.Nieobecnosci
             {
                 if (this.Element != null)
                     return this.Element.ToLog();
-                return this.Typ != TypPodstawyUrlopu.SrednioMiesieczna ? CaptionAttribute.EnumToString((Enum)this.Typ, new CultureInfo("pl-PL")) : CaptionAttribute.EnumToString((Enum)this.Typ, new CultureInfo("pl-PL")) + "/" + CaptionAttribute.EnumToString((Enum)this.WspółczynnikTyp, new CultureInfo("pl-PL"));
+                return this.Typ != TypPodstawyUrlopu.SrednioMiesieczna ? CaptionAttribute.EnumToString((System.Enum)this.Typ, new CultureInfo("pl-PL")) : CaptionAttribute.EnumToString((System.Enum)this.Typ, new CultureInfo("pl-PL")) + "/" + CaptionAttribute.EnumToString((System.Enum)this.WspółczynnikTyp, new CultureInfo("pl-PL"));
             }
 
             public override string ToString()
             {
                 if (this.Element != null)
                     return this.Element.ToString();
-                return this.Typ != TypPodstawyUrlopu.SrednioMiesieczna ? CaptionAttribute.EnumToString((Enum)this.Typ) : CaptionAttribute.EnumToString((Enum)this.Typ) + "/" + CaptionAttribute.EnumToString((Enum)this.WspółczynnikTyp);
+                return this.Typ != TypPodstawyUrlopu.SrednioMiesieczna ? CaptionAttribute.EnumToString((System.Enum)this.Typ) : CaptionAttribute.EnumToString((System.Enum)this.Typ) + "/" + CaptionAttribute.EnumToString((System.Enum)this.WspółczynnikTyp);
             }
         }
 
@@ -1951,7 +1951,7 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                 // form the base. Otherwise the base is the last 90 days of employment in the
                 // window. Example: if the last stretch lasts 40 days, it is taken whole and the
                 // remaining 50 days come from the end of the stretch before it.
-                int numerator = Math.Min(3, miesiące.Count);
+                int numerator = System.Math.Min(3, miesiące.Count);
                 Periods periods1 = Periods.Empty;
                 int num3 = miesiące.Count - numerator;
                 while (num3 < miesiące.Count)
@@ -2124,7 +2124,7 @@ namespace dorbenor.timetracking.place.Nieobecnosci
             {
                 czas = CzasDni.Empty;
                 liczbaMies = 0;
-                max = Math.Min(max, this.maxmies);
+                max = System.Math.Min(max, this.maxmies);
                 using (Log.Indent indent = this.Log.IncrementIndent())
                 {
                     List<YearMonth> objList = new List<YearMonth>((IEnumerable<YearMonth>)this.miesiące.Keys);

@@ -4,7 +4,6 @@ using Soneta.Kadry;
 using Soneta.Kalend;
 using Soneta.Langs;
 using Soneta.Place;
-using Soneta.Place.PlaceModule.ConfigNode.NieobecnościNode;
 using Soneta.Tools;
 using Soneta.Types;
 using System.Globalization;
@@ -36,6 +35,11 @@ namespace dorbenor.timetracking.place.Nieobecnosci
         protected override bool GetPrzeliczajElementyWWalucie()
         {
             return this.Module.Config.Nieobecności.UrlopWypoczynkowy.PrzeliczajElementyWWalucie;
+        }
+
+        protected override bool GetWgDatyKursu(WypElement element, NaliczanieUrlop.WgDatyKursuArgs args)
+        {
+            return this.Module.Config.Nieobecności.UrlopWypoczynkowy.WgDatyKursu;
         }
 
         public override void NaliczPodstawy()
