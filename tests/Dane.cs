@@ -17,7 +17,7 @@ namespace dorbenor.timetracking.place.Tests
 
         private readonly Dictionary<string, DefinicjaStrefy> strefy = new Dictionary<string, DefinicjaStrefy>();
 
-        public Dane(decimal stawka = 5000, Date? zatrudniony = null)
+        public Dane(decimal stawka = 5000, Date? zatrudniony = null, params string[] kodyStref)
         {
             this.Sesja = new Session();
             this.Kalend = KalendModule.GetInstance(this.Sesja);
@@ -31,7 +31,7 @@ namespace dorbenor.timetracking.place.Tests
             var od = zatrudniony ?? new Date(2020, 1, 1);
             var zaszeregowanie = new Zaszeregowanie(new Currency(stawka), RodzajStawkiZaszeregowania.MiesiecznaNominalna, Fraction.Full, this.Zasadnicze);
             this.Historia = this.Pracownik.Historia.Dodaj(od, new Etat(this.Kalendarz, Fraction.Full, zaszeregowanie, new FromTo(od, Date.MaxValue)));
-            foreach (var kod in new[] { "P", "NP", "NOD", "NDO", "ZWP", "PNDW" })
+            foreach (var kod in kodyStref.Length > 0 ? kodyStref : new[] { "P", "NP", "NOD", "NDO", "ZWP", "PNDW" })
                 this.Strefa(kod);
         }
 
