@@ -256,7 +256,7 @@ namespace dorbenor.timetracking.place.Nieobecnosci
         protected virtual void WyliczJakOkolicznościowy()
         {
             // The new instance inherits logOnly, so a log-only run writes nothing here either.
-            new NaliczanieWypoczynkowyExt(this.Element, this.Składnik, this.logOnly).NaliczPodstawy();
+            new NaliczanieOkolicznosciowyExt(this.Element, this.Składnik, this.logOnly).NaliczPodstawy();
         }
 
         protected virtual void WyliczTymczasowy(CzasDni normanie)
@@ -343,7 +343,7 @@ namespace dorbenor.timetracking.place.Nieobecnosci
             using (this.Log.IncrementIndent())
             {
                 if (this.Element.Module.DefElementow.ElementyOZnacznychWahaniachWysokości)
-                    bdni = bdni | this.Wylicz_PodstawaDni(zatrudnienie, maxMiesZm, false, urlop2004, out pdniZm, true, false, out pczas, out pwIOO);
+                    bdni = bdni | this.Wylicz_PodstawaDni(zatrudnienie, maxMiesZm, false, urlop2004, out pdniZm, true, false, out _, out _);
                 else
                 {
                     pdniZm = 0.0;

@@ -50,17 +50,23 @@ namespace Soneta.Place
         Dni
     }
 
+    /// <summary>
+    /// How an element counts into a leave base. The two code generations of the add-on name the same
+    /// values differently; names for one value share it (the pairs are treated alike by the parallel
+    /// code): at nominal value with its deviations averaged, averaged with the coefficient type (zero
+    /// with a constant one), averaged at the value paid, by the grade's rate kind and coefficient.
+    /// </summary>
     public enum TypPodstawyUrlopu
     {
-        Brak,
-        Stala,
-        SrednioMiesieczna,
-        KwotaWyplaconaZNieobec,
-        StawkaZaszeregowania,
-        Obecna,
-        ObecnaRozliczanieOkresowe,
-        Wynagrodzenia3M,
-        ZasadyWspolczynnikaUrlopu
+        Brak = 0,
+        Stala = 1,
+        ObecnaRozliczanieOkresowe = 1,
+        SrednioMiesieczna = 2,
+        Obecna = 2,
+        KwotaWyplaconaZNieobec = 3,
+        Wynagrodzenia3M = 3,
+        StawkaZaszeregowania = 4,
+        ZasadyWspolczynnikaUrlopu = 4
     }
 
     public enum TypWspolczynnikaUrlopu
