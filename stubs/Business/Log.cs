@@ -1,7 +1,8 @@
-// Stand-in for the host's calculation log and feature values (Soneta.Business): the log keeps its
-// lines in memory; features are named values, optionally dated. Written from how the add-on uses them.
+// Stand-in for the host's calculation log and feature values (Soneta.Business): the log writes its
+// lines to the trace; features are named values, optionally dated. Written from how the add-on uses them.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using Soneta.Types;
@@ -10,7 +11,6 @@ namespace Soneta.Business
 {
     public class Log
     {
-        private readonly List<string> lines = new List<string>();
         private int indent;
 
         public Log()
@@ -21,9 +21,7 @@ namespace Soneta.Business
 
         public string Name { get; }
 
-        public IReadOnlyList<string> Lines => this.lines;
-
-        public void WriteLine(string text) => this.lines.Add(new string(' ', 2 * this.indent) + text);
+        public void WriteLine(string text) => Trace.WriteLine(new string(' ', 2 * this.indent) + text, this.Name);
 
         public void WriteLine(string format, params object[] args) => this.WriteLine(string.Format(CultureInfo.InvariantCulture, format, args));
 

@@ -262,7 +262,7 @@ namespace Soneta.Business
         }
     }
 
-    public abstract class Table : IEnumerable
+    public abstract class Table
     {
         private readonly List<Row> rows = new List<Row>();
         private TableInfo info;
@@ -313,8 +313,6 @@ namespace Soneta.Business
         public Row[] this[int[] ids] => ids.Select(id => this[id]).ToArray();
 
         public Row this[Guid guid] => this.rows.FirstOrDefault(r => r is GuidedRow g && g.Guid == guid);
-
-        public IEnumerator GetEnumerator() => this.rows.GetEnumerator();
     }
 
     public abstract class GuidedTable : Table

@@ -27,7 +27,6 @@ namespace Soneta.Business.App
 {
     public class Login
     {
-        public string Operator { get; set; }
     }
 }
 

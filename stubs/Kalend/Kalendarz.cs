@@ -198,9 +198,6 @@ namespace Soneta.Kalend
         /// <summary>The daily norm of a full-time post.</summary>
         public Time NormaDobowa { get; set; } = new Time(8, 0);
 
-        /// <summary>Time of day at which planned work starts.</summary>
-        public Time PoczatekPracy { get; set; } = new Time(8, 0);
-
         public NocneKalendarza Nocne { get; } = new NocneKalendarza();
 
         public FeatureCollection Features { get; } = new FeatureCollection();

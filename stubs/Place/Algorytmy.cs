@@ -85,37 +85,28 @@ namespace Soneta.Place
             this.skladnik = skladnik;
         }
 
-        public void NaliczPodstawy() => NaliczStawkąZaszeregowania(this.element, this.skladnik);
-
-        internal static void NaliczStawkąZaszeregowania(WypElement element, WypSkladnik skladnik)
+        public void NaliczPodstawy()
         {
-            var data = skladnik.Okres.To;
-            var etat = element.Pracownik[data].Etat;
+            var data = this.skladnik.Okres.To;
+            var etat = this.element.Pracownik[data].Etat;
             var stawka = (DoubleCy)etat.Zaszeregowanie.AktualnaStawka(data);
-            skladnik.Podstawa1 = etat.Zaszeregowanie.RodzajStawki == RodzajStawkiZaszeregowania.Godzinowa
+            this.skladnik.Podstawa1 = etat.Zaszeregowanie.RodzajStawki == RodzajStawkiZaszeregowania.Godzinowa
                 ? stawka
                 : etat.Zaszeregowanie.AktualnaStawka(data) / KalkulatorKodeksowy.NormaWym(etat.Wymiar, etat.Kalendarz.NormaDobowa, new YearMonth(data)).Czas;
-            skladnik.Podstawa2 = DoubleCy.Zero;
-            var norma = element is WypElementNieobecność nieobecność
-                ? OkresNieobecności.Norma(element.Pracownik.Czasy.KalkPlanu, nieobecność.Nieobecność, skladnik.Okres)
+            this.skladnik.Podstawa2 = DoubleCy.Zero;
+            var norma = this.element is WypElementNieobecność nieobecność
+                ? OkresNieobecności.Norma(this.element.Pracownik.Czasy.KalkPlanu, nieobecność.Nieobecność, this.skladnik.Okres)
                 : CzasDni.Empty;
-            skladnik.Czas = norma.Czas;
-            skladnik.Dni = norma.Dni;
+            this.skladnik.Czas = norma.Czas;
+            this.skladnik.Dni = norma.Dni;
         }
     }
 
     /// <summary>Plain stand-in of the host's own occasional-leave calculation (used before March 2021), as above.</summary>
-    public class NaliczanieOkolicznosciowy
+    public class NaliczanieOkolicznosciowy : NaliczanieWypoczynkowy
     {
-        private readonly WypElement element;
-        private readonly WypSkladnik skladnik;
-
-        public NaliczanieOkolicznosciowy(WypElement element, WypSkladnik skladnik)
+        public NaliczanieOkolicznosciowy(WypElement element, WypSkladnik skladnik) : base(element, skladnik)
         {
-            this.element = element;
-            this.skladnik = skladnik;
         }
-
-        public void NaliczPodstawy() => NaliczanieWypoczynkowy.NaliczStawkąZaszeregowania(this.element, this.skladnik);
     }
 }

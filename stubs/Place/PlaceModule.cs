@@ -160,14 +160,10 @@ namespace Soneta.Place
         public static PlaceModule GetPlace(Session session) => PlaceModule.GetInstance(session);
     }
 
-    /// <summary>Amounts that change on given dates (each valid from its date on).</summary>
+    /// <summary>Dated amounts of the payroll configuration; no job reaches them, so none are held and each reads 0.</summary>
     public class DateIndexedDecimal
     {
-        private readonly SortedList<Date, decimal> wartości = new SortedList<Date, decimal>();
-
-        public void Ustaw(Date od, decimal wartość) => this.wartości[od] = wartość;
-
-        public decimal this[Date data] => this.wartości.LastOrDefault(w => w.Key <= data).Value;
+        public decimal this[Date data] => 0m;
     }
 
     public class DefElementowTable : IEnumerable<DefinicjaElementu>

@@ -33,8 +33,6 @@ namespace Soneta.Types
 
         public static bool ZeroOrEmpty(Time t) => t.Value == 0;
 
-        public static Time FromHours(double hours) =>
-            new Time(checked((int)System.Math.Round(hours * 60.0, System.MidpointRounding.AwayFromZero)));
 
         /// <summary>Reads "H:mm" or "-H:mm"; null, "" and "(empty)" give <see cref="Empty"/>.</summary>
         public static Time Parse(string text)

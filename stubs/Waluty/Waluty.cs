@@ -1,5 +1,6 @@
-// Stand-in for the host's currencies and exchange tables (Soneta.Waluty): rates kept in memory,
-// 1.0 for a currency with no rate. Written from how the add-on uses them.
+// Stand-in for the host's currencies and exchange tables (Soneta.Waluty): no job reaches an amount
+// in another currency, so the table holds no rates and converts one to one. Written from how the
+// add-on uses it.
 using System.Collections.Generic;
 using Soneta.Business;
 using Soneta.Types;
@@ -52,11 +53,7 @@ namespace Soneta.Waluty
 
     public class TabelaKursowa
     {
-        private readonly Dictionary<string, double> kursy = new Dictionary<string, double>();
-
-        public void UstawKurs(string symbol, double kurs) => this.kursy[symbol] = kurs;
-
-        public KursWaluty Kurs(Waluta waluta, Date data, bool flag) => new KursWaluty(this.kursy.TryGetValue(waluta.Symbol, out var kurs) ? kurs : 1.0);
+        public KursWaluty Kurs(Waluta waluta, Date data, bool flag) => new KursWaluty(1.0);
 
         /// <summary>The value in PLN.</summary>
         public Currency Przelicz(Currency value, Date data) => value.Symbol == "PLN"
