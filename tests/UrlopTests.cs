@@ -21,26 +21,14 @@ namespace dorbenor.timetracking.place.Tests
         public void UrlopWypoczynkowyMaStawkeZWynagrodzeniaNominalnegoINormeNieobecnosci()
         {
             var dane = DaneZZasadniczym(new Date(2025, 12, 1), new Date(2026, 3, 1));
-            var (skladnik, wartosc) = Licz(new JakUrlopWyp(dane.Pracownik), Urlop(dane, DniUrlopu));
-
-            Assert.Equal(ZasadniczeNaGodzine, skladnik.Podstawa1.Value, 6);
-            Assert.Equal(0.0, skladnik.Podstawa2.Value);
-            Assert.Equal(new Time(16, 0), skladnik.Czas);
-            Assert.Equal(2, skladnik.Dni);
-            Assert.Equal(454.55m, wartosc.Value);
+            MaStawkeZasadniczegoZaDwaDni(Licz(new JakUrlopWyp(dane.Pracownik), Urlop(dane, DniUrlopu)));
         }
 
         [Fact]
         public void UrlopOkolicznosciowyMaStawkeZElementowMiesiacaINormeNieobecnosci()
         {
             var dane = DaneZZasadniczym(new Date(2026, 3, 1), new Date(2026, 3, 1));
-            var (skladnik, wartosc) = Licz(new JakUrlopOkol(dane.Pracownik), Urlop(dane, DniUrlopu));
-
-            Assert.Equal(ZasadniczeNaGodzine, skladnik.Podstawa1.Value, 6);
-            Assert.Equal(0.0, skladnik.Podstawa2.Value);
-            Assert.Equal(new Time(16, 0), skladnik.Czas);
-            Assert.Equal(2, skladnik.Dni);
-            Assert.Equal(454.55m, wartosc.Value);
+            MaStawkeZasadniczegoZaDwaDni(Licz(new JakUrlopOkol(dane.Pracownik), Urlop(dane, DniUrlopu)));
         }
 
         [Fact]
@@ -119,6 +107,16 @@ namespace dorbenor.timetracking.place.Tests
             // The host's own: the grade over February's code norm of 160 h, without the premium.
             Assert.Equal(5000.0 / 160, Licz(new JakUrlopWyp(dane.Pracownik), luty).Item1.Podstawa1.Value, 6);
             Assert.Equal(5000.0 / 160, Licz(new JakUrlopOkol(dane.Pracownik), luty).Item1.Podstawa1.Value, 6);
+        }
+
+        /// <summary>The salary's hourly rate over the 16 h and 2 days of the leave, and its value.</summary>
+        private static void MaStawkeZasadniczegoZaDwaDni((WypSkladnik skladnik, Currency wartosc) wynik)
+        {
+            Assert.Equal(ZasadniczeNaGodzine, wynik.skladnik.Podstawa1.Value, 6);
+            Assert.Equal(0.0, wynik.skladnik.Podstawa2.Value);
+            Assert.Equal(new Time(16, 0), wynik.skladnik.Czas);
+            Assert.Equal(2, wynik.skladnik.Dni);
+            Assert.Equal(454.55m, wynik.wartosc.Value);
         }
 
         /// <summary>The host's data: the salary counted at nominal value, paid for each month from od to do.</summary>

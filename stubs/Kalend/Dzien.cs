@@ -40,16 +40,13 @@ namespace Soneta.Kalend
 
         private readonly List<Strefa> strefy;
 
-        internal Dzien(Date data, DefinicjaDnia definicja, Time czas, IEnumerable<Strefa> strefy, IEnumerable<Nieobecnosc> nieobecności)
+        internal Dzien(DefinicjaDnia definicja, Time czas, IEnumerable<Strefa> strefy, IEnumerable<Nieobecnosc> nieobecności)
         {
-            this.Data = data;
             this.Definicja = definicja;
             this.Czas = czas;
             this.strefy = strefy.ToList();
             this.Nieobecności = nieobecności.ToList();
         }
-
-        public Date Data { get; }
 
         public DefinicjaDnia Definicja { get; }
 

@@ -79,7 +79,7 @@ namespace Soneta.Kalend
         public override string ToString() => this.Kod;
     }
 
-    public class DefinicjeStrefTable : IEnumerable<DefinicjaStrefy>
+    public class DefinicjeStrefTable
     {
         private readonly List<DefinicjaStrefy> definicje = new List<DefinicjaStrefy>();
 
@@ -98,10 +98,6 @@ namespace Soneta.Kalend
         public WgKoduKey WgKodu => new WgKoduKey(this);
 
         public WgNazwyKey WgNazwy => new WgNazwyKey(this);
-
-        public IEnumerator<DefinicjaStrefy> GetEnumerator() => this.definicje.GetEnumerator();
-
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => this.GetEnumerator();
 
         public class WgKoduKey
         {
@@ -234,7 +230,7 @@ namespace Soneta.Kalend
         public TypDnia Typ { get; }
     }
 
-    public class KalendarzeTable : IEnumerable<Kalendarz>
+    public class KalendarzeTable
     {
         private readonly List<Kalendarz> kalendarze = new List<Kalendarz>();
 
@@ -244,10 +240,6 @@ namespace Soneta.Kalend
         public Kalendarz Standard => this.kalendarze.FirstOrDefault();
 
         public Kalendarz this[string nazwa] => this.kalendarze.FirstOrDefault(k => k.Nazwa == nazwa);
-
-        public IEnumerator<Kalendarz> GetEnumerator() => this.kalendarze.GetEnumerator();
-
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => this.GetEnumerator();
     }
 
     public class KalendConfig

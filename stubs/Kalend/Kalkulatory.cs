@@ -26,7 +26,7 @@ namespace Soneta.Kalend
             {
                 var definicja = this.kalendarz.DzieńTygodnia(data);
                 var czas = definicja.Typ == TypDnia.Pracy ? this.kalendarz.NormaDobowa : Time.Zero;
-                return new Dzien(data, definicja, czas, Enumerable.Empty<Dzien.Strefa>(), Enumerable.Empty<Nieobecnosc>());
+                return new Dzien(definicja, czas, Enumerable.Empty<Dzien.Strefa>(), Enumerable.Empty<Nieobecnosc>());
             }
         }
     }
@@ -49,7 +49,7 @@ namespace Soneta.Kalend
                 var etat = this.pracownik[data].Etat;
                 var definicja = etat.Kalendarz.DzieńTygodnia(data);
                 var czas = definicja.Typ == TypDnia.Pracy && etat.OkresZatrudnienia.Contains(data) ? etat.NormaDobowa : Time.Zero;
-                return new Dzien(data, definicja, czas, Enumerable.Empty<Dzien.Strefa>(), Enumerable.Empty<Nieobecnosc>());
+                return new Dzien(definicja, czas, Enumerable.Empty<Dzien.Strefa>(), Enumerable.Empty<Nieobecnosc>());
             }
         }
 
@@ -95,11 +95,11 @@ namespace Soneta.Kalend
                 var nieobecności = this.Pracownik.Nieobecnosci.Where(n => n.Okres.Contains(data)).ToList();
                 var dzienPracy = this.Pracownik.DniPracy[data];
                 if (dzienPracy != null)
-                    return new Dzien(data, plan.Definicja, dzienPracy.Czas, dzienPracy.Strefy.Select(s => new Dzien.Strefa(s)), nieobecności);
+                    return new Dzien(plan.Definicja, dzienPracy.Czas, dzienPracy.Strefy.Select(s => new Dzien.Strefa(s)), nieobecności);
                 var czas = plan.Czas;
                 foreach (var n in nieobecności)
                     czas = n.Całodzienna() || n.CzasCzęściowy > czas ? Time.Zero : czas - n.CzasCzęściowy;
-                return new Dzien(data, plan.Definicja, czas, Enumerable.Empty<Dzien.Strefa>(), nieobecności);
+                return new Dzien(plan.Definicja, czas, Enumerable.Empty<Dzien.Strefa>(), nieobecności);
             }
         }
 

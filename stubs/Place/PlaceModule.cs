@@ -166,7 +166,7 @@ namespace Soneta.Place
         public decimal this[Date data] => 0m;
     }
 
-    public class DefElementowTable : IEnumerable<DefinicjaElementu>
+    public class DefElementowTable
     {
         private readonly PlaceModule module;
         private readonly List<DefinicjaElementu> definicje = new List<DefinicjaElementu>();
@@ -184,10 +184,6 @@ namespace Soneta.Place
 
         /// <summary>The payroll functions that element scripts run on.</summary>
         public AlgorytmyPłacowe FunkcjePłacowe(WypElement element) => new AlgorytmyPłacowe();
-
-        public IEnumerator<DefinicjaElementu> GetEnumerator() => this.definicje.GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => this.GetEnumerator();
 
         public class WgKoduKey
         {

@@ -144,7 +144,7 @@ namespace Soneta.Place
         /// <summary>The set value, else hourly base × hours × percent plus daily base × days.</summary>
         public decimal Wartosc
         {
-            get => this.wartosc ?? ((Currency)(this.Podstawa1 * this.Czas)).Value * this.Procent.Value + ((Currency)(this.Podstawa2 * this.Dni)).Value * this.Procent.Value;
+            get => this.wartosc ?? (((Currency)(this.Podstawa1 * this.Czas)).Value + ((Currency)(this.Podstawa2 * this.Dni)).Value) * this.Procent.Value;
             set => this.wartosc = value;
         }
     }
