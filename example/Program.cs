@@ -226,7 +226,8 @@ foreach (var z in we.Zadania ?? [])
                     ?? throw new ArgumentException($"employee {z.Pracownik} has no absence '{z.Nieobecnosc}' in {okres}");
                 var element = new WypElementNieobecność(Def(z.Element), nieobecnosc, okres);
                 place.WypElementy.Add(element);
-                var skladnik = new WypSkladnik(okres);
+                // As the host gives an absence element's component: the absence's days within the element's period.
+                var skladnik = new WypSkladnik(nieobecnosc.Okres.Intersection(okres));
                 element.Dodaj(skladnik);
                 AlgorytmBase algorytm = z.Zadanie == "J9" ? new JakUrlopWyp(pracownik) : new JakUrlopOkol(pracownik);
                 algorytm.Podstawa(element, skladnik);

@@ -81,8 +81,9 @@ namespace dorbenor.timetracking.place.Tests
         [Fact]
         public void UrlopBezMiesiecyDoSredniejLiczySieJakOkolicznosciowy()
         {
+            // Hired on Monday 2 March: the leave's base comes from the employment of its days.
             var marzec = new Date(2026, 3, 1);
-            var dane = DaneZZasadniczym(marzec, marzec, marzec);
+            var dane = DaneZZasadniczym(marzec, marzec, new Date(2026, 3, 2));
             Wyplac(dane, Premia(dane, false), marzec, marzec, 900);
 
             var (skladnik, wartosc) = Licz(new JakUrlopWyp(dane.Pracownik), Urlop(dane, DniUrlopu));
@@ -166,9 +167,10 @@ namespace dorbenor.timetracking.place.Tests
             return element;
         }
 
-        private static (WypSkladnik, Currency) Licz(AlgorytmBase algorytm, WypElement element)
+        /// <summary>As the host calls it: a component over the absence's days within the element.</summary>
+        private static (WypSkladnik, Currency) Licz(AlgorytmBase algorytm, WypElementNieobecność element)
         {
-            var skladnik = new WypSkladnik(element.Okres);
+            var skladnik = new WypSkladnik(element.Nieobecność.Okres * element.Okres);
             element.Dodaj(skladnik);
             algorytm.Podstawa(element, skladnik);
             return (skladnik, algorytm.Wartosc(element, skladnik));

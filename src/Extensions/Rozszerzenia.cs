@@ -3,22 +3,22 @@ using Soneta.Types;
 namespace dorbenor.timetracking.Extensions
 {
     /// <summary>
-    /// Rozszerzenia daty i okresu używane przy rozliczaniu nadgodzin za cały rok.
+    /// Date and range extensions used when overtime is settled for a whole year.
     /// </summary>
     public static class Rozszerzenia
     {
         /// <summary>
-        /// Pierwszy dzień roku, w którym leży data.
+        /// The first day of the date's year.
         /// </summary>
         public static Date FirstDayYear(this Date data) => new Date(data.Year, 1, 1);
 
         /// <summary>
-        /// Ostatni dzień roku, w którym leży data.
+        /// The last day of the date's year.
         /// </summary>
         public static Date LastDayYear(this Date data) => new Date(data.Year, 12, 31);
 
         /// <summary>
-        /// Okres jako zbiór okresów z jednym elementem.
+        /// The range as a set of ranges holding it alone.
         /// </summary>
         public static Periods ToPeriods(this FromTo okres) => Periods.New(okres);
     }
