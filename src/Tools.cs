@@ -258,9 +258,7 @@ namespace dorbenor.timetracking.place
             if (pracHistoria.StopienNiepelnosp.Stopien == StNiepełnosprawności.Umiarkowany ||
                 pracHistoria.StopienNiepelnosp.Stopien == StNiepełnosprawności.Znaczny)
             {
-                // The norm uses the element's own month, even though the additions are selected by
-                // the given period.
-                CzasDni norma = KalkulatorKodeksowy.NormaWym(pracHistoria.Etat.Wymiar, pracHistoria.Etat.Kalendarz.NormaDobowa, element.Okres.ToYearMonth());
+                CzasDni norma = KalkulatorKodeksowy.NormaWym(pracHistoria.Etat.Wymiar, pracHistoria.Etat.Kalendarz.NormaDobowa, okres.ToYearMonth());
                 if (norma.Czas == Time.Zero)
                 {
                     return DoubleCy.Zero;
@@ -268,13 +266,13 @@ namespace dorbenor.timetracking.place
                 return new DoubleCy(staladodatef / norma.Czas.TotalHours);
             }
 
-            CzasDni norma2 = KalkulatorKodeksowy.Norma(element.Okres.ToYearMonth());
+            CzasDni norma2 = KalkulatorKodeksowy.Norma(okres.ToYearMonth());
             if (norma2.Czas == Time.Zero)
             {
                 return DoubleCy.Zero;
             }
             
-            return new DoubleCy(staladodatef / (norma2.Czas.TotalHours * (double)element.Pracownik[element.Okres.To].Etat.Wymiar));
+            return new DoubleCy(staladodatef / (norma2.Czas.TotalHours * (double)element.Pracownik[okres.To].Etat.Wymiar));
         }
     }
 }

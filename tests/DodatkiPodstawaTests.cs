@@ -66,6 +66,12 @@ namespace dorbenor.timetracking.place.Tests
             WynagrodzienieNadgodziny.WyliczWynagrodzenie50(ref skladnik, element);
 
             Assert.Equal(5352 / 176.0, skladnik.Podstawa1.Value, 6);
+
+            // Settled by period: the addition goes over the list month's norm, as the rate does.
+            dane.Opcje.NadgodzinyRodzajRozliczen = Enum.RodzajRozliczen.WgOkresowe;
+            element.OkresListy = new FromTo(new Date(2026, 5, 1), new Date(2026, 5, 31));
+            WynagrodzienieNadgodziny.WyliczWynagrodzenie50(ref skladnik, element);
+            Assert.Equal(5352 / 168.0, skladnik.Podstawa1.Value, 6);
         }
     }
 }

@@ -39,6 +39,30 @@ namespace dorbenor.timetracking.place.Tests
         }
 
         [Fact]
+        public void StrefaPNSPomniejszaNadgodzinyDniaWObuRozliczeniach()
+        {
+            var dane = new Dane();
+            dane.Praca(Poniedzialek, ("P", 8, 600), ("PNS", 18, 60));
+            Assert.Equal(new Time(2, 0), Wylicz(dane, "50").Czas);
+
+            dane.Opcje.NadgodzinyRodzajRozliczen = RodzajRozliczen.WgOkresowe;
+            Assert.Equal(new Time(2, 0), Wylicz(dane, "50").Czas);
+        }
+
+        [Fact]
+        public void NocneNadgodziny50PrzechodzaNa100WgPoczatkuStrefyNP()
+        {
+            var dane = new Dane();
+            dane.Kalend.Config.Nadgodziny.Nocne100 = true;
+            dane.Kalendarz.Nocne.Od = new Time(22, 0);
+            dane.Kalendarz.Nocne.Do = new Time(6, 0);
+            dane.Praca(Poniedzialek, ("P", 8, 480), ("NP", 20, 180));
+
+            Assert.Equal(new Time(2, 0), Wylicz(dane, "50").Czas);
+            Assert.Equal(new Time(1, 0), Wylicz(dane, "100").Czas);
+        }
+
+        [Fact]
         public void Nadgodziny50WgOkresowychSumujaRokMiesiacamiAPodstawaJestZOkresuListy()
         {
             var dane = new Dane();
@@ -108,6 +132,11 @@ namespace dorbenor.timetracking.place.Tests
 
             Assert.Equal(Time.Zero, Wylicz(dane, "50", new FromTo(new Date(2026, 2, 1), new Date(2026, 2, 28))).Czas);
             Assert.Equal(new Time(2, 0), Wylicz(dane, "50").Czas);
+
+            // A shortfall in February evens out January's surplus within the quarter.
+            dane.Praca(new Date(2026, 2, 2), ("P", 8, 360));
+            dane.Opcje.NadgodzinyRodzajRozliczen = RodzajRozliczen.WgOkresowe;
+            Assert.Equal(Time.Zero, Wylicz(dane, "50").Czas);
         }
 
         [Fact]

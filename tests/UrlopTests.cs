@@ -50,6 +50,23 @@ namespace dorbenor.timetracking.place.Tests
         }
 
         [Fact]
+        public void OkolicznosciowyWgDatyWyplatyPomijaElementyLiczonePozniej()
+        {
+            var dane = DaneZZasadniczym(new Date(2026, 3, 1), new Date(2026, 3, 1));
+            dane.Place.Config.Nieobecności.UrlopOkolicznościowy.WgDatyWypłaty = true;
+            var premia = dane.Element(Premia(dane, false), Dane.Marzec);
+            var nagroda = dane.Element(dane.Definicja(6, "Nagroda"), Dane.Marzec);
+            nagroda.Definicja.Algorytm.Priorytet = 30;
+            nagroda.Definicja.Nieobecnosci.Urlop.Typ = TypPodstawyUrlopu.KwotaWyplaconaZNieobec;
+            (premia.Wartosc, nagroda.Wartosc) = (900, 1600);
+            premia.Data = nagroda.Data = new Date(2026, 3, 10);
+
+            var (skladnik, _) = Licz(new JakUrlopOkol(dane.Pracownik), Urlop(dane, DniUrlopu));
+
+            Assert.Equal(ZasadniczeNaGodzine + 900.0 / 160, skladnik.Podstawa1.Value, 6);
+        }
+
+        [Fact]
         public void ElementyOZnacznychWahaniachDochodzaDoZwyklychZeSwoichMiesiecy()
         {
             var dane = DaneZZasadniczym(new Date(2025, 12, 1), new Date(2026, 3, 1));
@@ -102,9 +119,12 @@ namespace dorbenor.timetracking.place.Tests
             var luty = Urlop(dane, new FromTo(new Date(2021, 2, 25), new Date(2021, 2, 26)));
             var marzec = Urlop(dane, new FromTo(new Date(2021, 3, 1), new Date(2021, 3, 2)));
 
-            // The add-on's: the premium of December to February over 184 + 168 + 144 h, of March over 168 h.
+            // The add-on's: the premium of December to February over 184 + 168 + 144 h; for occasional
+            // leave before 2024, March's premium over its 21 days worked, as it is not more by the hour.
             Assert.Equal(5000.0 / 184 + 1800.0 / 496, Licz(new JakUrlopWyp(dane.Pracownik), marzec).Item1.Podstawa1.Value, 6);
-            Assert.Equal(5000.0 / 184 + 600.0 / 168, Licz(new JakUrlopOkol(dane.Pracownik), marzec).Item1.Podstawa1.Value, 6);
+            var okolicznosciowy = Licz(new JakUrlopOkol(dane.Pracownik), marzec).Item1;
+            Assert.Equal(5000.0 / 184, okolicznosciowy.Podstawa1.Value, 6);
+            Assert.Equal(600.0 / 21, okolicznosciowy.Podstawa2.Value, 6);
             // The host's own: the grade over February's code norm of 160 h, without the premium.
             Assert.Equal(5000.0 / 160, Licz(new JakUrlopWyp(dane.Pracownik), luty).Item1.Podstawa1.Value, 6);
             Assert.Equal(5000.0 / 160, Licz(new JakUrlopOkol(dane.Pracownik), luty).Item1.Podstawa1.Value, 6);

@@ -340,6 +340,7 @@ namespace dorbenor.timetracking.place.Nadgodziny
                     _s50 = Module.DefinicjeStref[Soneta.Kalend.DefinicjaStrefy.N50];
                     _s100 = Module.DefinicjeStref[Soneta.Kalend.DefinicjaStrefy.N100];
                     _sSw = Module.DefinicjeStref[Soneta.Kalend.DefinicjaStrefy.NSW];
+                    _sPns = Module.DefinicjeStref.WgKodu["PNS"].FirstOrDefault();
 
                     var periods = OkresyNaliczania(okres);
                     var result = ZestawienieNadgodzin.Zero;

@@ -365,6 +365,7 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
                     this._s50 = base.Module.DefinicjeStref[DefinicjaStrefy.N50];
                     this._s100 = base.Module.DefinicjeStref[DefinicjaStrefy.N100];
                     this._sSw = base.Module.DefinicjeStref[DefinicjaStrefy.NSW];
+                    this._sPns = base.Module.DefinicjeStref.WgKodu["PNS"].FirstOrDefault();
                     // The period is split wherever the working-time calendar changes with
                     // different overtime rules. Each part is calculated on its own calendar and
                     // the results are added up.

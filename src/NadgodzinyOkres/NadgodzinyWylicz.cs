@@ -46,9 +46,6 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
         {
             if (miesiące <= 0)
                 throw new ArgumentOutOfRangeException("miesiące");
-            // Whatever is passed in, the period length is forced to one month after the check
-            // above. The calendar's Okres value therefore only has to be positive.
-            miesiące = 1;
             // Jeśli nie określiliśmy początku cyklu to przyjmujemy, że początek okresu nadgodzin miesięcznych jest w 1 dniu miesiąca zawierającego dzień końcowy.
             YearMonth p = (początek == Date.Empty ? new YearMonth(1900, 1) : new YearMonth(początek));
             // With yearly cutting, cycles restart in January of the year of dobowe.To whenever the
@@ -250,9 +247,9 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
                     if (dzien.Tag is ZestawieniePracy)
                     {
                         time2 = dzien[nocne5];
-                        // A summary day covers several days, so the loop jumps past its range. The
-                        // date++ below then moves one further.
-                        date = ((ZestawieniePracy)dzien.Tag).Okres.To + 1;
+                        // A summary day covers several days, so the loop jumps to the end of its
+                        // range. The date++ below then moves to the day after it.
+                        date = ((ZestawieniePracy)dzien.Tag).Okres.To;
                     }
                     else
                         time2 = dzien[nocne5];
@@ -345,7 +342,7 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
                         foreach (StrefaPracy strefaPracy in dzienPracy.Strefy)
                         {
                             if (strefaPracy.Definicja == nocne1)
-                                fromTimes = fromTimes.Add(new FromTime(strefaPracy.Praca.OdGodziny, strefaPracy.Czas));
+                                fromTimes = fromTimes.Add(new FromTime(strefaPracy.OdGodziny, strefaPracy.Czas));
                         }
                     }
                     Time time = fromTimes.Intersection(nocOkres).Time;

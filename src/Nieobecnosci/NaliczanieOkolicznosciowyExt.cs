@@ -51,7 +51,7 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                 list.AddRange(source1.Where<WypElement>((Func<WypElement, bool>)(e => WlicznyWgOkresu(e, okres))));
                 // This second query can return an element already added by the first, in which
                 // case that element is counted twice.
-                list.AddRange(new SubTable(Module.WypElementy.WgDaty[Pracownik], okres).Cast<WypElement>().Where<WypElement>((Func<WypElement, bool>)(e => !e.RozliczenieStorna)).Where<WypElement>((Func<WypElement, bool>)(e => WlicznyWgDaty(e, okres))));
+                list.AddRange(new SubTable(Module.WypElementy.WgDaty[Pracownik], okres).Cast<WypElement>().Where<WypElement>((Func<WypElement, bool>)(e => !e.RozliczenieStorna && priorytet > e.Definicja.Algorytm.Priorytet)).Where<WypElement>((Func<WypElement, bool>)(e => WlicznyWgDaty(e, okres))));
             }
             foreach (WypElement wypElement in list)
             {
@@ -179,9 +179,9 @@ namespace dorbenor.timetracking.place.Nieobecnosci
             if (this.Element is WypElementNieobecność)
                 Log.WriteLine("NIEOBECNOŚĆ:             {0}", (object)((WypElementNieobecność)this.Element).Nieobecność.Definicja.Nazwa);
             Log.WriteLine("ROZLICZANY OKRES:        {0}", (object)this.Składnik.Okres);
-            // The year threshold is compared against 2004, so every period ending in 2004 or later
-            // takes the combined-base path and skips the hours/days comparison.
-            bool rok1_2024 = this.Składnik.Okres.To.Year >= 2004;
+            // Every period ending in 2024 or later takes the combined-base path and skips the
+            // hours/days comparison.
+            bool rok1_2024 = this.Składnik.Okres.To.Year >= 2024;
             using (Log.IncrementIndent())
             {
                 double db1;

@@ -1572,7 +1572,7 @@ namespace dorbenor.timetracking.place.Nieobecnosci
         private class ConvertToDblCyException : RowException
         {
             public ConvertToDblCyException(DefinicjaElementu definicja, string name)
-              : base((Soneta.Business.IRow)definicja, "Błąd naliczania podstawy urlopu.\nElementy typu '{0}' są przeliczane zgodnie ze współczynnikiem '{1}'.\nProgram nie potrafi skonwertować tego współczynnika do typu 'DoubleCy'.")
+              : base((Soneta.Business.IRow)definicja, string.Format("Błąd naliczania podstawy urlopu.\nElementy typu '{0}' są przeliczane zgodnie ze współczynnikiem '{1}'.\nProgram nie potrafi skonwertować tego współczynnika do typu 'DoubleCy'.", (object)definicja, (object)name))
             {
             }
         }

@@ -121,7 +121,6 @@ namespace Soneta.Kalend
             this.Definicja = definicja;
             this.OdGodziny = odGodziny;
             this.Czas = czas;
-            this.Praca = new PracaInfo(odGodziny);
         }
 
         public DefinicjaStrefy Definicja { get; }
@@ -131,15 +130,6 @@ namespace Soneta.Kalend
         public Time Czas { get; }
 
         public FeatureCollection Features { get; } = new FeatureCollection();
-
-        public PracaInfo Praca { get; }
-
-        public class PracaInfo
-        {
-            internal PracaInfo(Time odGodziny) => this.OdGodziny = odGodziny;
-
-            public Time OdGodziny { get; }
-        }
     }
 
     public class DefinicjaNieobecnosci
