@@ -175,7 +175,7 @@ foreach (var z in we.Zadania ?? [])
     {
         switch (z.Zadanie)
         {
-            case "J1":
+            case "TimeTrackinPlaceConfig":
             {
                 var c = new TimeTrackingPlaceExtender { Session = session }.TimeTrackinPlaceConfig;
                 Console.WriteLine($"  NadgodzinyRodzajRozliczen   {c.NadgodzinyRodzajRozliczen}");
@@ -183,7 +183,7 @@ foreach (var z in we.Zadania ?? [])
                 Console.WriteLine($"  NadgodzinySobotaRozliczenie {c.NadgodzinySobotaRozliczenie}");
                 break;
             }
-            case "J2":
+            case "DodatkiPodstawa":
             {
                 var rozszerzenie = new DefinicjaElementuTimeTracking { Session = session, Login = new Login(), DefinicjaElementu = Def(z.Element) };
                 var widok = rozszerzenie.DodatkiPodstawaView().GetView();
@@ -197,10 +197,11 @@ foreach (var z in we.Zadania ?? [])
                     : $"  choice list for ElementWliczany ({lista.Count}): {string.Join(", ", lista.Cast<object>())}");
                 break;
             }
-            case "J3" or "J4" or "J5" or "J6" or "J7" or "J8":
+            case "WyliczWynagrodzenie50" or "WyliczWynagrodzenie100" or "WyliczWynagrodzenieOdchylki"
+                or "WyliczWynagrodzenieNadgodzinyBezDoplaty" or "WyliczWynagrodzenieNocne" or "PotracenieWyjsciePrywatne":
             {
                 var okres = new FromTo(z.Od, z.Do);
-                var element = z.Zadanie == "J8"
+                var element = z.Zadanie == "PotracenieWyjsciePrywatne"
                     ? new WypElementDodatekAutomatyczny(Def(z.Element), Prac(z.Pracownik), okres)
                     : new WypElement(Def(z.Element), Prac(z.Pracownik), okres);
                 place.WypElementy.Add(element);
@@ -208,17 +209,17 @@ foreach (var z in we.Zadania ?? [])
                 element.Dodaj(skladnik);
                 switch (z.Zadanie)
                 {
-                    case "J3": WynagrodzienieNadgodziny.WyliczWynagrodzenie50(ref skladnik, element); break;
-                    case "J4": WynagrodzienieNadgodziny.WyliczWynagrodzenie100(ref skladnik, element); break;
-                    case "J5": WynagrodzienieNadgodziny.WyliczWynagrodzenieOdchylki(ref skladnik, element); break;
-                    case "J6": WynagrodzienieNadgodziny.WyliczWynagrodzenieNadgodzinyBezDoplaty(ref skladnik, element); break;
-                    case "J7": WynagrodzenieNocne.WyliczWynagrodzenieNocne(ref skladnik, element); break;
-                    case "J8": WyjsciaPrywatne.PotracenieWyjsciePrywatne(ref skladnik, (WypElementDodatekAutomatyczny)element); break;
+                    case "WyliczWynagrodzenie50": WynagrodzienieNadgodziny.WyliczWynagrodzenie50(ref skladnik, element); break;
+                    case "WyliczWynagrodzenie100": WynagrodzienieNadgodziny.WyliczWynagrodzenie100(ref skladnik, element); break;
+                    case "WyliczWynagrodzenieOdchylki": WynagrodzienieNadgodziny.WyliczWynagrodzenieOdchylki(ref skladnik, element); break;
+                    case "WyliczWynagrodzenieNadgodzinyBezDoplaty": WynagrodzienieNadgodziny.WyliczWynagrodzenieNadgodzinyBezDoplaty(ref skladnik, element); break;
+                    case "WyliczWynagrodzenieNocne": WynagrodzenieNocne.WyliczWynagrodzenieNocne(ref skladnik, element); break;
+                    case "PotracenieWyjsciePrywatne": WyjsciaPrywatne.PotracenieWyjsciePrywatne(ref skladnik, (WypElementDodatekAutomatyczny)element); break;
                 }
                 Pisz(skladnik);
                 break;
             }
-            case "J9" or "J10":
+            case "JakUrlopWyp" or "JakUrlopOkol":
             {
                 var okres = new FromTo(z.Od, z.Do);
                 var pracownik = Prac(z.Pracownik);
@@ -229,14 +230,14 @@ foreach (var z in we.Zadania ?? [])
                 // As the host gives an absence element's component: the absence's days within the element's period.
                 var skladnik = new WypSkladnik(nieobecnosc.Okres.Intersection(okres));
                 element.Dodaj(skladnik);
-                AlgorytmBase algorytm = z.Zadanie == "J9" ? new JakUrlopWyp(pracownik) : new JakUrlopOkol(pracownik);
+                AlgorytmBase algorytm = z.Zadanie == "JakUrlopWyp" ? new JakUrlopWyp(pracownik) : new JakUrlopOkol(pracownik);
                 algorytm.Podstawa(element, skladnik);
                 skladnik.Wartosc = algorytm.Wartosc(element, skladnik).Value;
                 Pisz(skladnik);
                 break;
             }
             default:
-                throw new ArgumentException($"unknown job '{z.Zadanie}' (J1..J10)");
+                throw new ArgumentException($"unknown job '{z.Zadanie}'");
         }
     }
     catch (Exception e)
@@ -248,16 +249,16 @@ return 0;
 
 static string Opis(string zadanie) => zadanie switch
 {
-    "J1" => "settlement options",
-    "J2" => "additions counted into the base",
-    "J3" => "overtime pay 50%",
-    "J4" => "overtime pay 100%",
-    "J5" => "pay for deviation hours",
-    "J6" => "overtime without premium",
-    "J7" => "night work pay",
-    "J8" => "deduction for private exits",
-    "J9" => "holiday pay",
-    "J10" => "occasional leave pay",
+    "TimeTrackinPlaceConfig" => "settlement options",
+    "DodatkiPodstawa" => "additions counted into the base",
+    "WyliczWynagrodzenie50" => "overtime pay 50%",
+    "WyliczWynagrodzenie100" => "overtime pay 100%",
+    "WyliczWynagrodzenieOdchylki" => "pay for deviation hours",
+    "WyliczWynagrodzenieNadgodzinyBezDoplaty" => "overtime without premium",
+    "WyliczWynagrodzenieNocne" => "night work pay",
+    "PotracenieWyjsciePrywatne" => "deduction for private exits",
+    "JakUrlopWyp" => "holiday pay",
+    "JakUrlopOkol" => "occasional leave pay",
     _ => "?",
 };
 

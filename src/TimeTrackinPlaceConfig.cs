@@ -67,9 +67,9 @@ namespace dorbenor.timetracking.place
 
                 CfgAttribute attr = parent2.FindAttribute(name, false);
                 if (attr == null)
-                    parent2.AddAttribute(name: name, type: type, value: (object)value);
+                    parent2.AddAttribute(name: name, type: type, value: value);
                 else
-                    attr.Value = (object)value;
+                    attr.Value = value;
 
                 tran.CommitUI();
             }

@@ -127,7 +127,7 @@ namespace dorbenor.timetracking.place
                 DzienPracy dzienPracy = pracownik.DniPracy[dzien];
                 if (dzienPracy != null)
                 {
-                    if (dzienKalend.Definicja.Typ == TypDnia.Pracujący && dzien.DayOfWeek != 0)
+                    if (dzienKalend.Definicja.Typ == TypDnia.Pracujący && dzien.DayOfWeek != DayOfWeek.Sunday)
                     {
                         if (pracownik[dzien].Etat.Kalendarz.Features.GetBool("NadgodzinyBezDoplaty"))
                         {
@@ -166,15 +166,15 @@ namespace dorbenor.timetracking.place
                 }
                
 
-                foreach (Nieobecnosc item2 in pracownik.Czasy.KalkPracy.Nieobecnosci(new FromTo(dzien, dzien)))
+                foreach (Nieobecnosc nieobecnosc in pracownik.Czasy.KalkPracy.Nieobecnosci(new FromTo(dzien, dzien)))
                 {
                     // Part-day absences add their own duration; a full-day absence adds the day's
                     // planned time.
-                    if (item2.Całodzienna() == false )
+                    if (nieobecnosc.Całodzienna() == false )
                     {
-                        odchylki += item2.Czas;
+                        odchylki += nieobecnosc.Czas;
                     }
-                    else if (item2.Całodzienna())
+                    else if (nieobecnosc.Całodzienna())
                     {
                         odchylki += dzienKalend.Czas;
                     }
@@ -197,32 +197,32 @@ namespace dorbenor.timetracking.place
             KadryModule kadryModule = KadryModule.GetInstance(ses);
 
             DefinicjaStrefy ndo;
-            DefinicjaStrefy wodf;
-            DefinicjaStrefy topp;
+            DefinicjaStrefy pndw;
+            DefinicjaStrefy zwp;
             // If looking up ZWP by code throws, the zone definition is read by a fixed identifier
             // instead.
             try
             {
-                topp = kadryModule.Kalend.DefinicjeStref.WgKodu["ZWP"].FirstOrDefault();
+                zwp = kadryModule.Kalend.DefinicjeStref.WgKodu["ZWP"].FirstOrDefault();
             }
             catch (Exception)
             {
-                topp = kadryModule.Kalend.DefinicjeStref[new Guid("d5ad8389-a2aa-4085-842e-0e0a473baa4f")];
+                zwp = kadryModule.Kalend.DefinicjeStref[new Guid("d5ad8389-a2aa-4085-842e-0e0a473baa4f")];
             }
 
             // ZWP time is included only when that definition resolves; otherwise only NOD and PNDW
             // are summed.
-            if (topp != null)
+            if (zwp != null)
             {
                 ndo = kadryModule.Kalend.DefinicjeStref.WgKodu["NOD"].FirstOrDefault();
-                wodf = kadryModule.Kalend.DefinicjeStref.WgKodu["PNDW"].FirstOrDefault();
-                return dzien.Strefy.Where((StrefaPracy strefa) => strefa.Definicja == ndo || strefa.Definicja == wodf || strefa.Definicja == topp).Aggregate(Time.Zero, (Time current, StrefaPracy strefa) => current + strefa.Czas);
+                pndw = kadryModule.Kalend.DefinicjeStref.WgKodu["PNDW"].FirstOrDefault();
+                return dzien.Strefy.Where((StrefaPracy strefa) => strefa.Definicja == ndo || strefa.Definicja == pndw || strefa.Definicja == zwp).Aggregate(Time.Zero, (Time current, StrefaPracy strefa) => current + strefa.Czas);
             }
 
             ndo = kadryModule.Kalend.DefinicjeStref.WgKodu["NOD"].FirstOrDefault();
-            wodf = kadryModule.Kalend.DefinicjeStref.WgKodu["PNDW"].FirstOrDefault();
+            pndw = kadryModule.Kalend.DefinicjeStref.WgKodu["PNDW"].FirstOrDefault();
 
-            return dzien.Strefy.Where((StrefaPracy strefa) => strefa.Definicja == ndo || strefa.Definicja == wodf).Aggregate(Time.Zero, (Time current, StrefaPracy strefa) => current + strefa.Czas);
+            return dzien.Strefy.Where((StrefaPracy strefa) => strefa.Definicja == ndo || strefa.Definicja == pndw).Aggregate(Time.Zero, (Time current, StrefaPracy strefa) => current + strefa.Czas);
         }
 
         /// <summary>
@@ -233,7 +233,7 @@ namespace dorbenor.timetracking.place
         {
             var Elementy = TimeTrackingPlaceModule.GetInstance(element.Session).DodatkiPodstawa.WgElementWyplaty[element.Definicja].ToList().Select(x => x.ElementWliczany).ToList();
             Dodatek[] dodatki = element.Pracownik.Dodatki.Cast<Dodatek>().ToArray();
-            double staladodatef = 0;
+            double sumaDodatkow = 0;
             foreach (var item in dodatki)
             {
                 // An addition counts only when its validity at the period end covers the whole
@@ -247,7 +247,7 @@ namespace dorbenor.timetracking.place
                         {
                             // The addition bases are summed before dividing, so the result is one
                             // combined hourly amount.
-                            staladodatef += double.Parse(item.Historia[okres.To].Podstawa.Value.ToString(CultureInfo.CurrentCulture));
+                            sumaDodatkow += double.Parse(item.Historia[okres.To].Podstawa.Value.ToString(CultureInfo.CurrentCulture));
                         }
                     }
 
@@ -263,7 +263,7 @@ namespace dorbenor.timetracking.place
                 {
                     return DoubleCy.Zero;
                 }          
-                return new DoubleCy(staladodatef / norma.Czas.TotalHours);
+                return new DoubleCy(sumaDodatkow / norma.Czas.TotalHours);
             }
 
             CzasDni norma2 = KalkulatorKodeksowy.Norma(okres.ToYearMonth());
@@ -272,7 +272,7 @@ namespace dorbenor.timetracking.place
                 return DoubleCy.Zero;
             }
             
-            return new DoubleCy(staladodatef / (norma2.Czas.TotalHours * (double)element.Pracownik[okres.To].Etat.Wymiar));
+            return new DoubleCy(sumaDodatkow / (norma2.Czas.TotalHours * (double)element.Pracownik[okres.To].Etat.Wymiar));
         }
     }
 }

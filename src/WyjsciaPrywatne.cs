@@ -17,20 +17,20 @@ namespace dorbenor.timetracking.place
             DefinicjaStrefy defStrefyWyjsciePrywatne = kalendModule.DefinicjeStref.WgKodu["ZWP"].FirstOrDefault();
             // With no ZWP definition the component is left untouched.
             if (defStrefyWyjsciePrywatne == null) return;
-            var arrayPracaMianowana = element.Pracownik.DniPracy[skladnik.Okres]
+            var dniZWyjsciami = element.Pracownik.DniPracy[skladnik.Okres]
                 .Where(x => x.Strefy.Count(y => y.Definicja == defStrefyWyjsciePrywatne) > 0);
-            Time potrzymanie = Time.Zero;
+            Time czasWyjsc = Time.Zero;
 
-            foreach (var dniArray in arrayPracaMianowana)
+            foreach (var dzien in dniZWyjsciami)
             {
-                foreach (var item in dniArray.Strefy)
+                foreach (var item in dzien.Strefy)
                 {
                     if (item.Definicja == defStrefyWyjsciePrywatne)
-                        potrzymanie += item.Czas;
+                        czasWyjsc += item.Czas;
                 }
             }
             skladnik.Podstawa1 = Tools.PodstawaNormaKodeksowa(element);
-            skladnik.Czas = potrzymanie;
+            skladnik.Czas = czasWyjsc;
         }
     }
 }

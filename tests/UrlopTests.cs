@@ -7,7 +7,7 @@ using Xunit;
 namespace dorbenor.timetracking.place.Tests
 {
     /// <summary>
-    /// Holiday pay (J9) and occasional leave pay (J10) as the host calls them: the algorithm of the
+    /// Holiday pay and occasional leave pay as the host calls them: the algorithm of the
     /// leave element gets Podstawa, then Wartosc. The grade salary 5000 counts at nominal value over
     /// the month's norm; a variable bonus counts averaged.
     /// </summary>
