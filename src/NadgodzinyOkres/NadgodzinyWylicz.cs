@@ -58,17 +58,17 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
             // Number of whole cycles from the start month to the month of dobowe.To, plus one.
             // With one month per cycle, a start of 1900-01 and an end date in 1900-03 give 2 / 1 +
             // 1 = 3.
-            int now = (new YearMonth(dobowe.To) - p) / miesiące + 1;
+            int numerCyklu = (new YearMonth(dobowe.To) - p) / miesiące + 1;
             // Last month of that cycle. In the example, 1900-01 + 3 - 1 = 1900-03.
-            YearMonth yearMonth1 = p + now * miesiące - 1;
+            YearMonth ostatniMiesiac = p + numerCyklu * miesiące - 1;
             // First month of the same cycle. With one-month cycles it equals the last month.
-            YearMonth yearMonth2 = yearMonth1 - miesiące + 1;
+            YearMonth pierwszyMiesiac = ostatniMiesiac - miesiące + 1;
             // The product of two FromTo values is their intersection, so days before hiring or
             // after leaving are dropped.
-            FromTo from2 = new FromTo(yearMonth2.FirstDay, yearMonth1.LastDay) * okresZatrudnienia;
+            FromTo okresRozliczeniowy = new FromTo(pierwszyMiesiac.FirstDay, ostatniMiesiac.LastDay) * okresZatrudnienia;
             if (cięcieRoczne)
-                from2 *= FromTo.Year(dobowe.To);
-            return from2;
+                okresRozliczeniowy *= FromTo.Year(dobowe.To);
+            return okresRozliczeniowy;
         }
 
         /// <summary>
@@ -110,15 +110,15 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
         /// </summary>
         public static ZestawienieNadgodzin NadgodzinyDobaOkres(WypElement element, WypSkladnik składnik, FromTo okres)
         {
-            FromTo okres1;
-            OkresRozliczeniowyNadgodzinOkresowych(ref okres, out okres1, element.Pracownik);
+            FromTo okresowe;
+            OkresRozliczeniowyNadgodzinOkresowych(ref okres, out okresowe, element.Pracownik);
             if (okres == FromTo.Empty)
                 return ZestawienieNadgodzin.Zero;
-            if (okres == okres1)
+            if (okres == okresowe)
                 return Nadgodziny(okres, element.Pracownik);
             ZestawienieNadgodzin zestawienieNadgodzin = Nadgodziny(okres, KalkulatorNadgodzin.TrybRozliczaniaNadgodzin.TylkoDobowe, element.Pracownik);
-            if (okres1 != FromTo.Empty)
-                zestawienieNadgodzin += Nadgodziny(okres1, KalkulatorNadgodzin.TrybRozliczaniaNadgodzin.TylkoOkresowe, element.Pracownik);
+            if (okresowe != FromTo.Empty)
+                zestawienieNadgodzin += Nadgodziny(okresowe, KalkulatorNadgodzin.TrybRozliczaniaNadgodzin.TylkoOkresowe, element.Pracownik);
             return zestawienieNadgodzin;
         }
 
@@ -220,21 +220,21 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
             // An empty condition array is not null, so every day is passed to Evaluate.
             Item[] conditions = new Item[0];
             KadryModule instance = KadryModule.GetInstance((ISessionable)prac.Session);
-            DefinicjaStrefy nocne1 = Enumerable.FirstOrDefault<DefinicjaStrefy>((IEnumerable<DefinicjaStrefy>)instance.Kalend.DefinicjeStref.WgKodu["D"]);
-            DefinicjaStrefy nocne2 = Enumerable.FirstOrDefault<DefinicjaStrefy>((IEnumerable<DefinicjaStrefy>)instance.Kalend.DefinicjeStref.WgKodu["OWP"]);
-            DefinicjaStrefy nocne3 = Enumerable.FirstOrDefault<DefinicjaStrefy>((IEnumerable<DefinicjaStrefy>)instance.Kalend.DefinicjeStref.WgKodu["ONG"]);
-            DefinicjaStrefy nocne4 = Enumerable.FirstOrDefault<DefinicjaStrefy>((IEnumerable<DefinicjaStrefy>)instance.Kalend.DefinicjeStref.WgKodu["PNDW"]);
-            DefinicjaStrefy strefyLb = Enumerable.FirstOrDefault<DefinicjaStrefy>((IEnumerable<DefinicjaStrefy>)instance.Kalend.DefinicjeStref.WgKodu["LB"]);
+            DefinicjaStrefy strefyD = Enumerable.FirstOrDefault(instance.Kalend.DefinicjeStref.WgKodu["D"]);
+            DefinicjaStrefy strefyOwp = Enumerable.FirstOrDefault(instance.Kalend.DefinicjeStref.WgKodu["OWP"]);
+            DefinicjaStrefy strefyOng = Enumerable.FirstOrDefault(instance.Kalend.DefinicjeStref.WgKodu["ONG"]);
+            DefinicjaStrefy strefyPndw = Enumerable.FirstOrDefault(instance.Kalend.DefinicjeStref.WgKodu["PNDW"]);
+            DefinicjaStrefy strefyLb = Enumerable.FirstOrDefault(instance.Kalend.DefinicjeStref.WgKodu["LB"]);
             if (okres == FromTo.Empty)
                 throw new ArgumentException();
             PracHistoria ph = prac.Historia[okres.To];
             Kalendarz kalendarz = ph.Etat.Kalendarz;
             pracy.LoadOkres(okres);
-            DefinicjaStrefy nocne5;
-            Time now;
-            FromTimes okres1;
-            InitNocne(ph, out nocne5, out now, out okres1, out var fullLog, pracy);
-            Time time1 = Time.Zero;
+            DefinicjaStrefy strefyNocne;
+            Time nocLimit;
+            FromTimes nocOkres;
+            InitNocne(ph, out strefyNocne, out nocLimit, out nocOkres, out var fullLog, pracy);
+            Time razem = Time.Zero;
             Date date = okres.From;
             while (date <= okres.To)
             {
@@ -242,31 +242,31 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
                 pracy.Test(dzien, okres);
                 if (Filter(dzien, conditions))
                 {
-                    Time time2;
-                    Time time3 = Time.Zero;
+                    Time nocneDnia;
+                    Time nocneOng = Time.Zero;
                     if (dzien.Tag is ZestawieniePracy)
                     {
-                        time2 = dzien[nocne5];
+                        nocneDnia = dzien[strefyNocne];
                         // A summary day covers several days, so the loop jumps to the end of its
                         // range. The date++ below then moves to the day after it.
                         date = ((ZestawieniePracy)dzien.Tag).Okres.To;
                     }
                     else
-                        time2 = dzien[nocne5];
-                    if (time2 == Time.Empty && kalendarz.Nocne.Rozliczaj)
+                        nocneDnia = dzien[strefyNocne];
+                    if (nocneDnia == Time.Empty && kalendarz.Nocne.Rozliczaj)
                     {
                         if (dzien.Tag is ZestawieniePracy)
-                            time2 = Time.Zero;
+                            nocneDnia = Time.Zero;
                         else
                         {
-                            FromTimes fromTimes1 = FromTimes.Empty;
-                            FromTimes fromTimes2 = FromTimes.Empty;
+                            FromTimes czasyLiczone = FromTimes.Empty;
+                            FromTimes czasyOng = FromTimes.Empty;
                             foreach (Dzien.Strefa strefa in (IEnumerable<IStrefaExt>)dzien)
                             {
                                 // Counted zones leave out the D and LB definitions. Those two are
                                 // handled separately.
-                                if (strefa.Definicja.Wchodzi && strefa.Definicja != nocne1 && strefa.Definicja != strefyLb)
-                                    fromTimes1 = fromTimes1.Add((FromTime)strefa);
+                                if (strefa.Definicja.Wchodzi && strefa.Definicja != strefyD && strefa.Definicja != strefyLb)
+                                    czasyLiczone = czasyLiczone.Add((FromTime)strefa);
                             }
                             DzienPracy dzienPracy = prac.DniPracy[date];
                             if (dzienPracy != null)
@@ -275,32 +275,32 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
                                 {
                                     // ONG time is tracked apart and later subtracted from the
                                     // night total.
-                                    if (strefaPracy.Definicja == nocne3)
-                                        fromTimes2 = fromTimes2.Add(new FromTime(strefaPracy.Features.GetTime("OdGodziny"), strefaPracy.Czas));
-                                    if (strefaPracy.Definicja == nocne2)
-                                        fromTimes1 = fromTimes1.Add(new FromTime(strefaPracy.Features.GetTime("OdGodziny"), strefaPracy.Czas));
-                                    if (strefaPracy.Definicja == nocne4)
-                                        fromTimes1 = fromTimes1.Add(new FromTime(strefaPracy.OdGodziny, strefaPracy.Czas));
+                                    if (strefaPracy.Definicja == strefyOng)
+                                        czasyOng = czasyOng.Add(new FromTime(strefaPracy.Features.GetTime("OdGodziny"), strefaPracy.Czas));
+                                    if (strefaPracy.Definicja == strefyOwp)
+                                        czasyLiczone = czasyLiczone.Add(new FromTime(strefaPracy.Features.GetTime("OdGodziny"), strefaPracy.Czas));
+                                    if (strefaPracy.Definicja == strefyPndw)
+                                        czasyLiczone = czasyLiczone.Add(new FromTime(strefaPracy.OdGodziny, strefaPracy.Czas));
                                 }
-                                StrefaPracy strefaPracy1 = Enumerable.FirstOrDefault<StrefaPracy>((IEnumerable<StrefaPracy>)dzienPracy.Strefy, (Func<StrefaPracy, bool>)(x => x.Definicja == strefyLb));
+                                StrefaPracy strefaPracyLb = Enumerable.FirstOrDefault(dzienPracy.Strefy, x => x.Definicja == strefyLb);
                                 // When the whole working time is ONG and an LB zone exists, the LB
                                 // length is appended after the ONG block. This only happens when
                                 // the ONG and counted blocks end at different times.
-                                if (dzienPracy.Czas == fromTimes2.Time && strefaPracy1 != null && fromTimes2.To != fromTimes1.To)
-                                    fromTimes2 = fromTimes2.Add(new FromTime(fromTimes2.To, strefaPracy1.Czas));
+                                if (dzienPracy.Czas == czasyOng.Time && strefaPracyLb != null && czasyOng.To != czasyLiczone.To)
+                                    czasyOng = czasyOng.Add(new FromTime(czasyOng.To, strefaPracyLb.Czas));
                             }
-                            time2 = fromTimes1.Intersection(okres1).Time;
-                            time3 = fromTimes2.Intersection(okres1).Time;
+                            nocneDnia = czasyLiczone.Intersection(nocOkres).Time;
+                            nocneOng = czasyOng.Intersection(nocOkres).Time;
                             // Each part is capped by the daily night limit on its own, before the
                             // subtraction.
-                            time2 = time2 > now ? now : time2;
-                            time3 = time3 > now ? now : time3;
+                            nocneDnia = nocneDnia > nocLimit ? nocLimit : nocneDnia;
+                            nocneOng = nocneOng > nocLimit ? nocLimit : nocneOng;
                         }
                     }
-                    time1 += time2;
-                    time1 -= time3;
+                    razem += nocneDnia;
+                    razem -= nocneOng;
                     // An empty day value counts as zero in the logged amount.
-                    Time curr = time2 == Time.Empty ? Time.Zero : time2 - time3;
+                    Time curr = nocneDnia == Time.Empty ? Time.Zero : nocneDnia - nocneOng;
                     if (curr > Time.Zero)
                         Log(date, curr);
                     date++;
@@ -308,7 +308,7 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
                 else
                     date++;
             }
-            return time1;
+            return razem;
         }
 
         /// <summary>
@@ -319,7 +319,7 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
         {
             KalkulatorPracy pracy = new KalkulatorPracy(prac);
             Item[] item = new Item[0];
-            DefinicjaStrefy nocne1 = Enumerable.FirstOrDefault<DefinicjaStrefy>((IEnumerable<DefinicjaStrefy>)KadryModule.GetInstance((ISessionable)prac.Session).Kalend.DefinicjeStref.WgKodu["NP"]);
+            DefinicjaStrefy strefyNp = Enumerable.FirstOrDefault(KadryModule.GetInstance((ISessionable)prac.Session).Kalend.DefinicjeStref.WgKodu["NP"]);
             if (okres == FromTo.Empty)
                 throw new ArgumentException();
             PracHistoria ph = prac.Historia[okres.To];
@@ -341,7 +341,7 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
                     {
                         foreach (StrefaPracy strefaPracy in dzienPracy.Strefy)
                         {
-                            if (strefaPracy.Definicja == nocne1)
+                            if (strefaPracy.Definicja == strefyNp)
                                 fromTimes = fromTimes.Add(new FromTime(strefaPracy.OdGodziny, strefaPracy.Czas));
                         }
                     }
