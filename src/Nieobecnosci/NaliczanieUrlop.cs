@@ -311,9 +311,9 @@ namespace dorbenor.timetracking.place.Nieobecnosci
         }
 
         /// <summary>
-        /// Rescales a past element value to current rates: v × first/second. "first" is the
-        /// coefficient at the end of the current element's period, "second" the coefficient at the
-        /// end of the past element's period. Example: v = 1000, first = 30, second = 25 gives 1200.
+        /// Rescales a past element value to current rates: v × wspAktualny/wspDawny. wspAktualny is
+        /// the coefficient at the end of the current element's period, wspDawny the coefficient at
+        /// the end of the past element's period. Example: v = 1000, 30/25 gives 1200.
         /// </summary>
         private double Przelicz_Wartość(
           NaliczanieUrlop.ElementDni element,
@@ -324,13 +324,13 @@ namespace dorbenor.timetracking.place.Nieobecnosci
             DefinicjaElementu definicjaElementu = element.Definicja;
             Soneta.Types.Date from1 = this.Element.Okres.To;
             Soneta.Types.Date from2 = okres.To;
-            DoubleCy first1 = DoubleCy.Zero;
-            DoubleCy second1 = DoubleCy.Zero;
+            DoubleCy wspAktualny = DoubleCy.Zero;
+            DoubleCy wspDawny = DoubleCy.Zero;
             CfgNode node = null;
             // A PrzeliczPodstawęUrlopu method in the element's algorithm supplies both
             // coefficients and overrides the type switch. The switch runs only when that method is
             // absent, returns false, or there is no element.
-            if ((object)element.Element == null || !this.InvokePrzeliczPodstawęUrlopu(element.Element, ref first1, ref second1))
+            if ((object)element.Element == null || !this.InvokePrzeliczPodstawęUrlopu(element.Element, ref wspAktualny, ref wspDawny))
             {
                 switch (typ)
                 {
@@ -344,27 +344,27 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                         node = ((CfgNodeProxy)this.Module.Config.Wskaźniki).Node.FindSubNode(this.PodstawaUrlopu(definicjaElementu).WspolczynnikNazwa, true);
                         break;
                     case TypWspolczynnikaUrlopu.StawkaMinimalnegoWynagrodzenia:
-                        first1 = AlgorytmyPłacowe.NajniższeWynagrodzenie1h(this.Pracownik, from1);
-                        second1 = AlgorytmyPłacowe.NajniższeWynagrodzenie1h(this.Pracownik, from2);
+                        wspAktualny = AlgorytmyPłacowe.NajniższeWynagrodzenie1h(this.Pracownik, from1);
+                        wspDawny = AlgorytmyPłacowe.NajniższeWynagrodzenie1h(this.Pracownik, from2);
                         break;
                     case TypWspolczynnikaUrlopu.StawkaMiesięczna:
-                        first1 = NaliczanieUrlop.StawkaZaszeregowania1h(this.Pracownik, from1);
-                        second1 = NaliczanieUrlop.StawkaZaszeregowania1h(this.Pracownik, from2);
+                        wspAktualny = NaliczanieUrlop.StawkaZaszeregowania1h(this.Pracownik, from1);
+                        wspDawny = NaliczanieUrlop.StawkaZaszeregowania1h(this.Pracownik, from2);
                         break;
                     case TypWspolczynnikaUrlopu.NajniższeWynagrodzenieLubStawka:
-                        first1 = DoubleCy.Max(AlgorytmyPłacowe.NajniższeWynagrodzenie1h(this.Pracownik, from1), NaliczanieUrlop.StawkaZaszeregowania1h(this.Pracownik, from1));
-                        second1 = DoubleCy.Max(AlgorytmyPłacowe.NajniższeWynagrodzenie1h(this.Pracownik, from2), NaliczanieUrlop.StawkaZaszeregowania1h(this.Pracownik, from2));
+                        wspAktualny = DoubleCy.Max(AlgorytmyPłacowe.NajniższeWynagrodzenie1h(this.Pracownik, from1), NaliczanieUrlop.StawkaZaszeregowania1h(this.Pracownik, from1));
+                        wspDawny = DoubleCy.Max(AlgorytmyPłacowe.NajniższeWynagrodzenie1h(this.Pracownik, from2), NaliczanieUrlop.StawkaZaszeregowania1h(this.Pracownik, from2));
                         break;
                     case TypWspolczynnikaUrlopu.ZasadniczeNominalneWynagrodzenie:
-                        first1 = AlgorytmyPłacowe.ZasadniczeNominalne(this.Pracownik, from1);
-                        second1 = AlgorytmyPłacowe.ZasadniczeNominalne(this.Pracownik, from2);
+                        wspAktualny = AlgorytmyPłacowe.ZasadniczeNominalne(this.Pracownik, from1);
+                        wspDawny = AlgorytmyPłacowe.ZasadniczeNominalne(this.Pracownik, from2);
                         break;
                     case TypWspolczynnikaUrlopu.RodzajStawkiZaszeregowania:
                         Etat etat1 = this.Pracownik[from1].Etat;
                         Etat etat2 = this.Pracownik[from2].Etat;
-                        int[] numArray3 = new int[4] { 492, 493, 494, 495 };
-                        int[] numArray1 = new int[1] { 595 };
-                        int[] numArray2 = new int[1] { 496 };
+                        int[] idTransportation = new int[4] { 492, 493, 494, 495 };
+                        int[] idRankCode = new int[1] { 595 };
+                        int[] idRankCodeNocne = new int[1] { 496 };
                         // The rate kind is the same at both dates, so the same kind of rate can be
                         // compared directly. If the kind changed, each branch below switches to a
                         // coefficient that is comparable across the kinds.
@@ -380,54 +380,54 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                             // unchanged through the zero-denominator path below.
                             if (!this.Element.Okres.Contains(date) && this.Element.Okres.From < date)
                                 break;
-                            if (((IEnumerable<int>)numArray3).Contains<int>(element.Definicja.ID))
+                            if (idTransportation.Contains(element.Definicja.ID))
                             {
                                 transportation1 = (Soneta.Types.Currency)new DoubleCy(decimal.Parse(this.Element.Pracownik.Features.GetHistory("Transportation allowance")[from1].ToString()));
                                 transportation2 = (Soneta.Types.Currency)new DoubleCy(decimal.Parse(this.Element.Pracownik.Features.GetHistory("Transportation allowance")[from2].ToString()));
-                                first1 = (DoubleCy)(etat1.Zaszeregowanie.AktualnaStawka(from1) + transportation1);
-                                second1 = (DoubleCy)(etat2.Zaszeregowanie.AktualnaStawka(from2) + transportation2);
+                                wspAktualny = (DoubleCy)(etat1.Zaszeregowanie.AktualnaStawka(from1) + transportation1);
+                                wspDawny = (DoubleCy)(etat2.Zaszeregowanie.AktualnaStawka(from2) + transportation2);
                                 break;
                             }
-                            if (((IEnumerable<int>)numArray1).Contains<int>(element.Definicja.ID))
+                            if (idRankCode.Contains(element.Definicja.ID))
                             {
                                 rankCode1 = (Soneta.Types.Currency)this.WyliczWartoscRankCode(this.Element.Pracownik, from1);
                                 Soneta.Types.Currency currency = (Soneta.Types.Currency)this.WyliczWartoscRankCode(this.Element.Pracownik, from2);
-                                first1 = (DoubleCy)rankCode1;
-                                second1 = (DoubleCy)currency;
+                                wspAktualny = (DoubleCy)rankCode1;
+                                wspDawny = (DoubleCy)currency;
                                 break;
                             }
-                            if (((IEnumerable<int>)numArray2).Contains<int>(element.Definicja.ID))
+                            if (idRankCodeNocne.Contains(element.Definicja.ID))
                             {
                                 rankCode2 = (Soneta.Types.Currency)this.WyliczWartoscRankCodeNocne(this.Element.Pracownik, from1);
                                 Soneta.Types.Currency currency = (Soneta.Types.Currency)this.WyliczWartoscRankCodeNocne(this.Element.Pracownik, from2);
-                                first1 = (DoubleCy)rankCode2;
-                                second1 = (DoubleCy)currency;
+                                wspAktualny = (DoubleCy)rankCode2;
+                                wspDawny = (DoubleCy)currency;
                                 break;
                             }
-                            first1 = (DoubleCy)etat1.Zaszeregowanie.AktualnaStawka(from1);
-                            second1 = (DoubleCy)etat2.Zaszeregowanie.AktualnaStawka(from2);
+                            wspAktualny = (DoubleCy)etat1.Zaszeregowanie.AktualnaStawka(from1);
+                            wspDawny = (DoubleCy)etat2.Zaszeregowanie.AktualnaStawka(from2);
                             break;
                         }
                         if (etat2.Zaszeregowanie.RodzajStawki == RodzajStawkiZaszeregowania.Godzinowa)
                         {
                             this.Log.WriteLine("Zmiana rodzaju stawki zaszeregowania godzinowa-->miesięcznia: przeliczenie ~zasadnicze nominalne");
-                            first1 = AlgorytmyPłacowe.ZasadniczeNominalne(this.Pracownik, from1);
-                            second1 = AlgorytmyPłacowe.ZasadniczeNominalne(this.Pracownik, from2);
+                            wspAktualny = AlgorytmyPłacowe.ZasadniczeNominalne(this.Pracownik, from1);
+                            wspDawny = AlgorytmyPłacowe.ZasadniczeNominalne(this.Pracownik, from2);
                             break;
                         }
                         this.Log.WriteLine("Zmiana rodzaju stawki zaszeregowania miesięcznia-->godzinowa: przeliczenie ~stawka zaszeregowania 1h");
-                        first1 = NaliczanieUrlop.StawkaZaszeregowania1h(this.Pracownik, from1);
-                        second1 = NaliczanieUrlop.StawkaZaszeregowania1h(this.Pracownik, from2);
+                        wspAktualny = NaliczanieUrlop.StawkaZaszeregowania1h(this.Pracownik, from1);
+                        wspDawny = NaliczanieUrlop.StawkaZaszeregowania1h(this.Pracownik, from2);
                         break;
                     case TypWspolczynnikaUrlopu.Stala:
                         // 0/1 makes the rescaled value zero, so such items add nothing to the
                         // base.
-                        first1 = (DoubleCy)Decimal.Zero;
-                        second1 = (DoubleCy)Decimal.One;
+                        wspAktualny = (DoubleCy)Decimal.Zero;
+                        wspDawny = (DoubleCy)Decimal.One;
                         break;
                     case TypWspolczynnikaUrlopu.NajnizszeMinimalnegoWynagrodzenia:
-                        first1 = (DoubleCy)AlgorytmyPłacowe.NajniższeWynagrodzenie(this.Pracownik, from1);
-                        second1 = (DoubleCy)AlgorytmyPłacowe.NajniższeWynagrodzenie(this.Pracownik, from2);
+                        wspAktualny = (DoubleCy)AlgorytmyPłacowe.NajniższeWynagrodzenie(this.Pracownik, from1);
+                        wspDawny = (DoubleCy)AlgorytmyPłacowe.NajniższeWynagrodzenie(this.Pracownik, from2);
                         break;
                     default:
                         throw new UnexpectedValueException((Soneta.Business.IRow)definicjaElementu, "WspolczynnikTyp");
@@ -435,46 +435,31 @@ namespace dorbenor.timetracking.place.Nieobecnosci
             }
             if (node != null)
             {
-                first1 = this.ConvertToDblCy(definicjaElementu, node, from1);
-                second1 = this.ConvertToDblCy(definicjaElementu, node, from2);
+                wspAktualny = this.ConvertToDblCy(definicjaElementu, node, from1);
+                wspDawny = this.ConvertToDblCy(definicjaElementu, node, from2);
             }
-            object[] objArray1 = new object[2]
-            {
-         (object) first1.ToString((string) null, (IFormatProvider) new CultureInfo("pl-PL")),
-         (object) second1.ToString((string) null, (IFormatProvider) new CultureInfo("pl-PL"))
-            };
-            this.Log.WriteLine("Współczynniki: {0}/{1}", objArray1);
+            this.Log.WriteLine("Współczynniki: {0}/{1}", wspAktualny.ToString((string)null, new CultureInfo("pl-PL")), wspDawny.ToString((string)null, new CultureInfo("pl-PL")));
             // Different currencies cannot be divided directly, so both sides go to PLN. Both
             // conversions use the exchange table for the past element's date. Depending on
             // GetWgDatyKursu, the rate dates are either the rate dates or the period end dates.
-            if (first1.Symbol != second1.Symbol)
+            if (wspAktualny.Symbol != wspDawny.Symbol)
             {
-                bool flag = this.GetWgDatyKursu(element.Element, NaliczanieUrlop.WgDatyKursuArgs.Empty);
-                Soneta.Types.Date date1 = flag ? this.Element.DataKursu : from1;
-                Soneta.Types.Date date2 = flag ? element.DataKursu : from2;
+                bool wgDatyKursu = this.GetWgDatyKursu(element.Element, NaliczanieUrlop.WgDatyKursuArgs.Empty);
+                Soneta.Types.Date date1 = wgDatyKursu ? this.Element.DataKursu : from1;
+                Soneta.Types.Date date2 = wgDatyKursu ? element.DataKursu : from2;
                 WalutyModule instance = WalutyModule.GetInstance((Soneta.Business.ISessionable)this.Element);
                 TabelaKursowa tabelaKursowa = this.Pracownik.GetTabelaKursowa(date2);
-                if (first1.Symbol != "PLN")
-                    first1 = new DoubleCy(tabelaKursowa.Kurs(instance.Waluty.WgSymbolu[first1.Symbol], date1, true).PrzeliczZ(first1.Value), "PLN");
-                if (second1.Symbol != "PLN")
-                    second1 = new DoubleCy(tabelaKursowa.Kurs(instance.Waluty.WgSymbolu[second1.Symbol], date2, true).PrzeliczZ(second1.Value), "PLN");
-                object[] objArray2 = new object[2]
-                {
-           (object) first1.ToString((string) null, (IFormatProvider) new CultureInfo("pl-PL")),
-           (object) second1.ToString((string) null, (IFormatProvider) new CultureInfo("pl-PL"))
-                };
-                this.Log.WriteLine("Współczynniki po przeliczeniu na PLN: {0}/{1}", objArray2);
+                if (wspAktualny.Symbol != "PLN")
+                    wspAktualny = new DoubleCy(tabelaKursowa.Kurs(instance.Waluty.WgSymbolu[wspAktualny.Symbol], date1, true).PrzeliczZ(wspAktualny.Value), "PLN");
+                if (wspDawny.Symbol != "PLN")
+                    wspDawny = new DoubleCy(tabelaKursowa.Kurs(instance.Waluty.WgSymbolu[wspDawny.Symbol], date2, true).PrzeliczZ(wspDawny.Value), "PLN");
+                this.Log.WriteLine("Współczynniki po przeliczeniu na PLN: {0}/{1}", wspAktualny.ToString((string)null, new CultureInfo("pl-PL")), wspDawny.ToString((string)null, new CultureInfo("pl-PL")));
             }
             // With a zero denominator the value is returned without rescaling rather than dividing
             // by zero.
-            if (second1 != DoubleCy.Zero)
-                return v * (first1 / second1);
-            object[] objArray3 = new object[2]
-            {
-         (object) first1.ToString((string) null, (IFormatProvider) new CultureInfo("pl-PL")),
-         (object) second1.ToString((string) null, (IFormatProvider) new CultureInfo("pl-PL"))
-            };
-            this.Log.WriteLine("Zerowy mianownik współczynnika {0}/{1}- wartość bez przeliczenia", objArray3);
+            if (wspDawny != DoubleCy.Zero)
+                return v * (wspAktualny / wspDawny);
+            this.Log.WriteLine("Zerowy mianownik współczynnika {0}/{1}- wartość bez przeliczenia", wspAktualny.ToString((string)null, new CultureInfo("pl-PL")), wspDawny.ToString((string)null, new CultureInfo("pl-PL")));
             return v;
         }
 
@@ -546,7 +531,7 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                 this.Log.WriteLine(string.Format("Podstawa naliczana dla okresu u zgodnej informacji o wynagrodzeniu akordowym (wynagrodzenie akordowe: {0})", (object)akordowe));
             }
             Periods periods = Periods.Empty;
-            IEnumerable<Soneta.Kadry.PracHistoria> pracHistorias = this.Pracownik.Historia.Where<Soneta.Kadry.PracHistoria>((Func<Soneta.Kadry.PracHistoria, bool>)(h => !wgStawki || h.Etat.Zaszeregowanie.RodzajStawki == rodzajStawki)).Where<Soneta.Kadry.PracHistoria>((Func<Soneta.Kadry.PracHistoria, bool>)(h => !wgAkordowego || h.Etat.WynagrodzenieAkordowe == akordowe));
+            IEnumerable<Soneta.Kadry.PracHistoria> pracHistorias = this.Pracownik.Historia.Where(h => !wgStawki || h.Etat.Zaszeregowanie.RodzajStawki == rodzajStawki).Where(h => !wgAkordowego || h.Etat.WynagrodzenieAkordowe == akordowe);
             foreach (Soneta.Kadry.PracHistoria pracHistoria in pracHistorias)
                 periods = periods + pracHistoria.Etat.EfektywnyOkres;
             Periods p = periods.ToFlat();
@@ -588,9 +573,9 @@ namespace dorbenor.timetracking.place.Nieobecnosci
         /// </summary>
         protected decimal OdchyłkiUrlop(WypElement element)
         {
-            decimal num1 = 0.0M;
-            decimal num2 = 0.0M;
-            decimal num3 = 0.0M;
+            decimal zasadnicze = 0.0M;
+            decimal dodatkowe = 0.0M;
+            decimal rozliczane = 0.0M;
             foreach (WypSkladnik current in element.Skladniki)
             {
                 switch (current.Rodzaj)
@@ -604,13 +589,13 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                     case RodzajSkładnikaWypłaty.SkładnikWprowadzanyKumulatywny:
                         continue;
                     case RodzajSkładnikaWypłaty.NormalnyZasadnicze:
-                        num1 += current.Wartosc;
+                        zasadnicze += current.Wartosc;
                         continue;
                     case RodzajSkładnikaWypłaty.Dodatkowy:
-                        num2 -= current.Wartosc;
+                        dodatkowe -= current.Wartosc;
                         continue;
                     case RodzajSkładnikaWypłaty.Rozliczane:
-                        num3 -= current.Wartosc;
+                        rozliczane -= current.Wartosc;
                         continue;
                     case RodzajSkładnikaWypłaty.MałyZUS:
                         continue;
@@ -625,7 +610,7 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                 }
                 throw new UnexpectedValueException((Soneta.Business.IRow)current, "Rodzaj");
             }
-            return System.Math.Max(num1 - num2, 0.0M) - num3;
+            return System.Math.Max(zasadnicze - dodatkowe, 0.0M) - rozliczane;
         }
 
         public bool Wylicz_PodstawaDni(
@@ -641,49 +626,49 @@ namespace dorbenor.timetracking.place.Nieobecnosci
         {
             PlaceModule module = this.Module;
             Soneta.Types.Date startNaliczania1 = this.StartNaliczania;
-            bool flag = this.WgDatyWypłaty();
-            SubTable subTable = !flag ? (SubTable)module.WypElementy.WgPracownik[this.Pracownik] : module.WypElementy.WgDaty[this.Pracownik];
-            SubTable subTableHistory = !flag ? (SubTable)module.PodstawyNieobec.WgPracownik[this.Pracownik, TypyPodstawNieobecnosci.UrlopWypoczynkowy] : module.PodstawyNieobec.WgDaty[this.Pracownik, TypyPodstawNieobecnosci.UrlopWypoczynkowy];
+            bool wgDatyWyplaty = this.WgDatyWypłaty();
+            SubTable subTable = !wgDatyWyplaty ? (SubTable)module.WypElementy.WgPracownik[this.Pracownik] : module.WypElementy.WgDaty[this.Pracownik];
+            SubTable subTableHistory = !wgDatyWyplaty ? (SubTable)module.PodstawyNieobec.WgPracownik[this.Pracownik, TypyPodstawNieobecnosci.UrlopWypoczynkowy] : module.PodstawyNieobec.WgDaty[this.Pracownik, TypyPodstawNieobecnosci.UrlopWypoczynkowy];
             Hashtable hashtable = new Hashtable();
             int max = 0;
-            YearMonth yearMonth1 = new YearMonth(startNaliczania1);
+            YearMonth miesiac = new YearMonth(startNaliczania1);
             NaliczanieUrlop.MiesiąceManager miesiäceManager = new NaliczanieUrlop.MiesiąceManager(this, zatrudnienie, maxMies, urlop2004);
             // This flag is true only for the first month examined, when computing a leave
             // equivalent not by payout date. Only in that month may an empty month be skipped
             // rather than end the search. Every later empty month stops the walk.
-            bool flag1 = !flag & ekwiwalent;
+            bool pierwszyMiesiac = !wgDatyWyplaty & ekwiwalent;
             razem = 0.0;
             Set<YearMonth> set = new Set<YearMonth>();
             razemCzasprzepracowany = Soneta.Types.Time.Zero;
             // Walks back one calendar month at a time, starting from the month before
             // StartNaliczania. A month counts towards maxMies only if at least one element in it
-            // was included (flag3). A month with no included elements does not use up a slot.
+            // was included (miesiacWliczony). A month with no included elements does not use up a slot.
             while (max < maxMies)
             {
-                yearMonth1 = yearMonth1.AddMonths(-1);
-                FromTo fromTo = zatrudnienie * yearMonth1.ToFromTo();
+                miesiac = miesiac.AddMonths(-1);
+                FromTo fromTo = zatrudnienie * miesiac.ToFromTo();
                 // The loop also stops once the month lies wholly outside the employment period, so
                 // the search never reaches before the employment start.
                 if (fromTo == FromTo.Empty)
                     break;
                 object[] objArray1 = new object[1]
                 {
-           (object) yearMonth1.ToString((string) null, (IFormatProvider) new CultureInfo("pl-PL"))
+           (object) miesiac.ToString((string) null, (IFormatProvider) new CultureInfo("pl-PL"))
                 };
                 this.Log.WriteLine("-- {0} ----------", objArray1);
-                List<NaliczanieUrlop.ElementDni> elementDniList = this.ElementyDni(flag, ekwiwalent, new SubTable(subTable, fromTo), (PodstawaWypoczynkowego)new SubTable(subTableHistory, fromTo).GetNext());
-                bool flag2 = false;
+                List<NaliczanieUrlop.ElementDni> elementDniList = this.ElementyDni(wgDatyWyplaty, ekwiwalent, new SubTable(subTable, fromTo), (PodstawaWypoczynkowego)new SubTable(subTableHistory, fromTo).GetNext());
+                bool znaleziono = false;
                 foreach (NaliczanieUrlop.ElementDni elementDni in elementDniList)
                 {
                     if (elementDni.Typ != TypPodstawyUrlopu.Brak && zatrudnienie.Contains(elementDni.Okres.To))
                     {
-                        flag2 = true;
+                        znaleziono = true;
                         break;
                     }
                 }
-                if (!flag2)
+                if (!znaleziono)
                 {
-                    if (flag1)
+                    if (pierwszyMiesiac)
                     {
                         this.Log.WriteLine("W pierwszym miesiącu nie znaleziono naliczonych elementów wliczanych do podstawy urlopu. Pominięto miesiąc.");
                     }
@@ -693,27 +678,27 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                         break;
                     }
                 }
-                flag1 = false;
-                bool flag3 = false;
+                pierwszyMiesiac = false;
+                bool miesiacWliczony = false;
                 foreach (NaliczanieUrlop.ElementDni elementDni in elementDniList)
                 {
                     // For equivalents, elements that are periodic (see ElementOkresowy) are left
                     // out. Elements whose period ends outside the employment are always left out.
                     if (zatrudnienie.Contains(elementDni.Okres.To) && (!ekwiwalent || !NaliczanieUrlop.ElementOkresowy(elementDni.Element)))
                     {
-                        bool flag4 = false;
-                        bool flag5 = false;
-                        bool flag6 = false;
+                        bool wgWartosci = false;
+                        bool zerowy = false;
+                        bool wgOdchylek = false;
                         TypWspolczynnikaUrlopu typWspolczynnikaUrlopu = TypWspolczynnikaUrlopu.Brak;
                         switch (elementDni.Typ)
                         {
                             case TypPodstawyUrlopu.Stala:
                                 if (elementDni.Element != null && NaliczanieUrlop.Valid(elementDni, zmienne))
                                 {
-                                    flag6 = true;
+                                    wgOdchylek = true;
                                     break;
                                 }
-                                flag5 = true;
+                                zerowy = true;
                                 break;
                             case TypPodstawyUrlopu.SrednioMiesieczna:
                                 if (NaliczanieUrlop.Valid(elementDni, zmienne))
@@ -721,20 +706,20 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                                     typWspolczynnikaUrlopu = elementDni.WspółczynnikTyp;
                                     break;
                                 }
-                                flag5 = true;
+                                zerowy = true;
                                 break;
                             case TypPodstawyUrlopu.KwotaWyplaconaZNieobec:
                                 if (NaliczanieUrlop.Valid(elementDni, zmienne))
                                 {
-                                    flag4 = true;
+                                    wgWartosci = true;
                                     break;
                                 }
-                                flag5 = true;
+                                zerowy = true;
                                 break;
                             case TypPodstawyUrlopu.StawkaZaszeregowania:
                                 if (!NaliczanieUrlop.Valid(elementDni, zmienne))
                                 {
-                                    flag5 = true;
+                                    zerowy = true;
                                     break;
                                 }
                                 if (this.Pracownik[elementDni.Okres.To].Etat.Zaszeregowanie.RodzajStawki == RodzajStawkiZaszeregowania.Godzinowa)
@@ -742,16 +727,16 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                                     typWspolczynnikaUrlopu = TypWspolczynnikaUrlopu.StawkaMiesięczna;
                                     break;
                                 }
-                                flag6 = true;
+                                wgOdchylek = true;
                                 break;
                         }
                         // A month is included only if MiesiąceManager has worked days for it, even
-                        // when the element itself qualifies. Zero-valued elements (flag5) still
+                        // when the element itself qualifies. Zero-valued elements (zerowy) still
                         // mark the month as included.
-                        if ((flag4 || typWspolczynnikaUrlopu != TypWspolczynnikaUrlopu.Brak || flag5 || flag6) && miesiäceManager.Wliczany(elementDni))
+                        if ((wgWartosci || typWspolczynnikaUrlopu != TypWspolczynnikaUrlopu.Brak || zerowy || wgOdchylek) && miesiäceManager.Wliczany(elementDni))
                         {
-                            flag3 = true;
-                            if (flag5)
+                            miesiacWliczony = true;
+                            if (zerowy)
                             {
                                 object[] objArray2 = new object[1]
                                 {
@@ -772,7 +757,7 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                                     };
                                     this.Log.WriteLine("Podstawa: {0}, {1}", objArray2);
                                 }
-                                else if (!flag6)
+                                else if (!wgOdchylek)
                                 {
                                     a = (double)this.ElementPodstawaUrlopu(elementDni.Element);
                                     object[] objArray2 = new object[2]
@@ -863,9 +848,9 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                                                 // once, however many elements of that group fall in
                                                 // the month. Without this check the days would be
                                                 // counted twice.
-                                                if (!miesiące.ContainsKey((object)yearMonth1))
+                                                if (!miesiące.ContainsKey((object)miesiac))
                                                 {
-                                                    dopInfo.miesiące.Add((object)yearMonth1, (object)null);
+                                                    dopInfo.miesiące.Add((object)miesiac, (object)null);
                                                     dopInfo.norma += norma;
                                                     dopInfo.praca += praca;
                                                 }
@@ -874,8 +859,8 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                                                 // recorded. Groups that had no element in such a
                                                 // month get that month's norm and work added later
                                                 // by UzupełnijCzasyDoDopełnienia.
-                                                if (!set.ContainsKey(yearMonth1) && elementDni.Definicja.RodzajZrodla == RodzajŹródłaWypłaty.ElementNieobecnosci)
-                                                    set.Add(yearMonth1);
+                                                if (!set.ContainsKey(miesiac) && elementDni.Definicja.RodzajZrodla == RodzajŹródłaWypłaty.ElementNieobecnosci)
+                                                    set.Add(miesiac);
                                             }
                                         }
                                     }
@@ -885,7 +870,7 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                         }
                     }
                 }
-                if (flag3)
+                if (miesiacWliczony)
                 {
                     ++max;
                     object[] objArray = new object[1]
@@ -908,17 +893,17 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                         this.UzupełnijCzasyDoDopełnienia(dopInfo, set, urlop2004, zatrudnienie, out norma1, out praca1);
                         // Example: a group sums 6000 over months with a 60-day norm and 50 worked
                         // days. Dopełnienie gives 6000 × 60 / 50 = 7200.
-                        int num = dopInfo.norma + norma1;
-                        int intPeriod = dopInfo.praca + praca1;
-                        this.Log.WriteLine(" norma/praca (dni): " + num.ToString() + "/" + intPeriod.ToString());
+                        int normaRazem = dopInfo.norma + norma1;
+                        int pracaRazem = dopInfo.praca + praca1;
+                        this.Log.WriteLine(" norma/praca (dni): " + normaRazem.ToString() + "/" + pracaRazem.ToString());
                         using (this.Log.IncrementIndent())
-                            razem += this.Dopełnienie(dopInfo.kwota, intPeriod, num);
+                            razem += this.Dopełnienie(dopInfo.kwota, pracaRazem, normaRazem);
                     }
                 }
             }
             object[] objArray3 = new object[1]
             {
-         (object) yearMonth1.ToString((string) null, (IFormatProvider) new CultureInfo("pl-PL"))
+         (object) miesiac.ToString((string) null, (IFormatProvider) new CultureInfo("pl-PL"))
             };
             this.Log.WriteLine("-----------------", objArray3);
             sumaElementow = razem;
@@ -1011,7 +996,7 @@ namespace dorbenor.timetracking.place.Nieobecnosci
             czas = 0.0;
             pnominalna = 0.0M;
             int priorytet1 = this.Element.Definicja.Algorytm.Priorytet;
-            bool flag = false;
+            bool brakPracy = false;
             SubTable subTable = new SubTable((SubTable)this.Module.WypElementy.WgPracownik[this.Pracownik], okres);
             double numerator = -1.0;
             Soneta.Types.Time normaOkresu = Soneta.Types.Time.Empty;
@@ -1022,31 +1007,31 @@ namespace dorbenor.timetracking.place.Nieobecnosci
             {
                 if (!wypElement.RozliczenieStorna && priorytet1 > wypElement.Definicja.Algorytm.Priorytet)
                 {
-                    bool flag1 = false;
-                    bool flag2 = false;
-                    bool flag3 = false;
+                    bool wchodzi = false;
+                    bool wgWspolczynnika = false;
+                    bool doDopelnienia = false;
                     DefinicjaElementu podstawaUrlopu = this.PodstawaUrlopu(wypElement);
-                    bool flag4;
+                    bool pomniejsza;
                     if (this.Nieobecność == null)
                     {
-                        flag4 = true;
+                        pomniejsza = true;
                     }
                     else
                     {
                         RodzajPomniejszenia rodzajPomniejszenia = this.Nieobecność.Definicja.Pomniejsza(wypElement, podstawaUrlopu.Algorytm.Korekta);
-                        flag4 = rodzajPomniejszenia != RodzajPomniejszenia.Brak && rodzajPomniejszenia != RodzajPomniejszenia.PominUnormowaniaDniDoPodstawy;
+                        pomniejsza = rodzajPomniejszenia != RodzajPomniejszenia.Brak && rodzajPomniejszenia != RodzajPomniejszenia.PominUnormowaniaDniDoPodstawy;
                     }
                     switch (this.PodstawaUrlopu(podstawaUrlopu).Typ)
                     {
                         case TypPodstawyUrlopu.Stala:
-                            flag1 = flag4;
+                            wchodzi = pomniejsza;
                             break;
                         case TypPodstawyUrlopu.SrednioMiesieczna:
                         case TypPodstawyUrlopu.KwotaWyplaconaZNieobec:
-                            flag1 = flag3 = wszystkieElementy;
+                            wchodzi = doDopelnienia = wszystkieElementy;
                             break;
                         case TypPodstawyUrlopu.StawkaZaszeregowania:
-                            flag1 = this.Pracownik[wypElement.Okres.To].Etat.Zaszeregowanie.RodzajStawki != RodzajStawkiZaszeregowania.Godzinowa ? (flag2 = flag4) : (flag3 = wszystkieElementy);
+                            wchodzi = this.Pracownik[wypElement.Okres.To].Etat.Zaszeregowanie.RodzajStawki != RodzajStawkiZaszeregowania.Godzinowa ? (wgWspolczynnika = pomniejsza) : (doDopelnienia = wszystkieElementy);
                             break;
                     }
                     object[] objArray = new object[1]
@@ -1056,7 +1041,7 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                     this.Log.WriteLine("Element: {0}", objArray);
                     using (Log.Indent indent = this.Log.IncrementIndent())
                     {
-                        if (!flag1)
+                        if (!wchodzi)
                         {
                             this.Log.WriteLine("nie wchodzi");
                         }
@@ -1088,7 +1073,7 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                                     dictionary[key] = valueTuple1;
                                 continue;
                             }
-                            bool wartośćRzeczywista = flag3 && wypElement.Definicja.Nieobecnosci.Ekwiwalent.Dopelnienie;
+                            bool wartośćRzeczywista = doDopelnienia && wypElement.Definicja.Nieobecnosci.Ekwiwalent.Dopelnienie;
                             double v;
                             Soneta.Types.Time n;
                             this.WyliczWartośćElementu(wypElement, norma, wartośćRzeczywista, out v, out n);
@@ -1098,7 +1083,7 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                (object) n
                             };
                             this.Log.WriteLine("Wartość: {0}/{1}", objArray2);
-                            if (v != 0.0 && flag2)
+                            if (v != 0.0 && wgWspolczynnika)
                             {
                                 // -1 marks the ratio as not yet computed. The ratio is computed
                                 // lazily once and reused for every element.
@@ -1143,7 +1128,7 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                                         this.Log.WriteLine("Czas przepracowany w miesiącu wynosi ZERO. Nie można wyliczyć współczynnika dopełnienia i naliczyć ekwiwalentu.");
                                         System.Diagnostics.Trace.WriteLine($"Czas przepracowany w miesiącu wynosi ZERO. Nie można wyliczyć współczynnika dopełnienia i naliczyć ekwiwalentu. Pracownik {this.Pracownik}, element '{wypElement.Definicja.Nazwa}' za okres {wypElement.Okres.ToString((string)null, (IFormatProvider)new CultureInfo("pl-PL"))}.", "Naliczanie wypłat");
                                         num1 = 0.0;
-                                        flag = true;
+                                        brakPracy = true;
                                     }
                                     object[] objArray5 = new object[1]
                                     {
@@ -1184,7 +1169,7 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                     pnominalna += second;
                 }
             }
-            return !flag;
+            return !brakPracy;
         }
 
         /// <summary>
