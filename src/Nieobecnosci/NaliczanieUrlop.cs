@@ -1195,12 +1195,12 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                     if (!(pomniejszenie is WypSkladnikPomniejszenie.Proporcjonalne pomniejszenieProporcjonalne) || skladnikGlowny == null || !((PlaceModule.WypElementRow)element).Module.Config.Nieobecności.Pomniejszenia.LiczWynagrodzeniaDla3030)
                         v = -(double)pomniejszenie.Wartosc;
                     else
-                        v = (double)typeof(WypSkladnikPomniejszenie.Proporcjonalne).GetMethod("wartośćProporcjonalnie", BindingFlags.Instance | BindingFlags.NonPublic).Invoke((object)pomniejszenieProporcjonalne, new object[4]
+                        v = (double)typeof(WypSkladnikPomniejszenie.Proporcjonalne).GetMethod("wartośćProporcjonalnie", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(pomniejszenieProporcjonalne, new object[4]
                         {
-               (object) skladnikGlowny.Wartosc,
-               (object) element.Okres,
-               (object) pomniejszenieProporcjonalne.Okres,
-               (object) false
+               skladnikGlowny.Wartosc,
+               element.Okres,
+               pomniejszenieProporcjonalne.Okres,
+               false
                         });
                     n = -pomniejszenie.Czas;
                     return;
@@ -1254,13 +1254,13 @@ namespace dorbenor.timetracking.place.Nieobecnosci
             // amount. With all amounts zero, one zero entry keeps the month countable.
             if (podstawa == null || ekwiwalent)
             {
-                foreach (WypElement element1 in elementy)
+                foreach (WypElement element in elementy)
                 {
-                    if (!element1.RozliczenieStorna || wgDatyWypłaty && ((PlaceModule.StornoElementuRow)element1.Storno).Stornowany.MiesiacDeklaracji != ((PlaceModule.StornoElementuRow)element1.Storno).Stornujacy.MiesiacDeklaracji)
+                    if (!element.RozliczenieStorna || wgDatyWypłaty && ((PlaceModule.StornoElementuRow)element.Storno).Stornowany.MiesiacDeklaracji != ((PlaceModule.StornoElementuRow)element.Storno).Stornujacy.MiesiacDeklaracji)
                     {
-                        DefinicjaElementu podstawaUrlopuDni = this.PodstawaUrlopuDni(element1);
+                        DefinicjaElementu podstawaUrlopuDni = this.PodstawaUrlopuDni(element);
                         PodstawaUrlopu podstawaUrlopu = this.PodstawaUrlopu(podstawaUrlopuDni);
-                        elementDniList.Add(new NaliczanieUrlop.ElementDni(element1, podstawaUrlopuDni, podstawaUrlopu.Typ, podstawaUrlopu.WspolczynnikTyp, element1.Definicja.Nieobecnosci.WahaniaWysokosci));
+                        elementDniList.Add(new NaliczanieUrlop.ElementDni(element, podstawaUrlopuDni, podstawaUrlopu.Typ, podstawaUrlopu.WspolczynnikTyp, element.Definicja.Nieobecnosci.WahaniaWysokosci));
                     }
                 }
             }
@@ -1301,13 +1301,13 @@ namespace dorbenor.timetracking.place.Nieobecnosci
           int priorytet,
           FromTo okres)
         {
-            decimal num1 = 0.0M;
-            foreach (WypElement elementy1 in elementy)
+            decimal zasadnicze = 0.0M;
+            foreach (WypElement element in elementy)
             {
-                if (priorytet > elementy1.Definicja.Algorytm.Priorytet && elementy1.Definicja.Info.Zasadnicze)
-                    num1 += elementy1.Wartosc;
+                if (priorytet > element.Definicja.Algorytm.Priorytet && element.Definicja.Info.Zasadnicze)
+                    zasadnicze += element.Wartosc;
             }
-            if (num1 == Decimal.Zero)
+            if (zasadnicze == Decimal.Zero)
                 return 0.0;
             Soneta.Types.Currency currency = (Soneta.Types.Currency)(NaliczanieUrlop.StawkaZaszeregowania1h(this.Pracownik, this.Element.Okres.To) * this.Pracownik.Czasy.Norma(okres).Czas);
             if (currency.Symbol != "PLN")
@@ -1315,7 +1315,7 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                 Soneta.Types.Date to = this.Element.Okres.To;
                 currency = this.Element.Pracownik.GetTabelaKursowa(to).Przelicz(currency, to);
             }
-            return (double)(currency.Value / num1);
+            return (double)(currency.Value / zasadnicze);
         }
 
         private void UzupełnijCzasyDoDopełnienia(
@@ -1330,7 +1330,7 @@ namespace dorbenor.timetracking.place.Nieobecnosci
             praca2 = 0;
             foreach (YearMonth yearMonth in miesiąceDoDopełnienia)
             {
-                if (!info.miesiące.Contains((object)yearMonth))
+                if (!info.miesiące.Contains(yearMonth))
                 {
                     int praca;
                     int norma;
@@ -1354,7 +1354,7 @@ namespace dorbenor.timetracking.place.Nieobecnosci
           out int norma)
         {
             FromTo p = okrMies * zatrudnienie;
-            bool flag;
+            bool pierwsza;
             if (this.normaInfo != null)
             {
                 this.Log.WriteLine("Współczynnik dopełnienia wyliczany przy pomocy zewnętrznego algorytmu");
@@ -1377,8 +1377,8 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                 norma = this.Pracownik.Czasy.KalkPlanu.Norma(okrMies, Dzien.Pracy).Dni;
                 praca = this.Pracownik.Czasy.KalkPracy.Praca(p, Dzien.Pracy).Dni;
             }
-            int normaInt2 = 0;
-            flag = true;
+            int dniNiepomniejszające = 0;
+            pierwsza = true;
             // For day-based algorithms, absences that do not reduce pay count as worked days.
             if (element.Definicja.Algorytm.KreatorAlgorytmu.PodstawaZa == PodstawaAlgorytmuZa.PodstawaDnia)
             {
@@ -1387,10 +1387,10 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                     if (okresNieobecności.Definicja.Pomniejsza(element, element.Definicja.Algorytm.Korekta) == RodzajPomniejszenia.Brak)
                     {
                         int dni = okresNieobecności.Norma().Dni;
-                        normaInt2 += dni;
-                        if (flag)
+                        dniNiepomniejszające += dni;
+                        if (pierwsza)
                         {
-                            flag = false;
+                            pierwsza = false;
                             this.Log.WriteLine("Nieobecności niepomniejszające naliczane wynagrodzenie (dni pracy)");
                         }
                         object[] objArray = new object[2]
@@ -1402,7 +1402,7 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                     }
                 }
             }
-            praca += normaInt2;
+            praca += dniNiepomniejszające;
             object[] objArray1 = new object[3]
             {
          (object) norma,
@@ -1557,7 +1557,7 @@ namespace dorbenor.timetracking.place.Nieobecnosci
         private class ConvertToDblCyException : RowException
         {
             public ConvertToDblCyException(DefinicjaElementu definicja, string name)
-              : base((Soneta.Business.IRow)definicja, string.Format("Błąd naliczania podstawy urlopu.\nElementy typu '{0}' są przeliczane zgodnie ze współczynnikiem '{1}'.\nProgram nie potrafi skonwertować tego współczynnika do typu 'DoubleCy'.", (object)definicja, (object)name))
+              : base((Soneta.Business.IRow)definicja, string.Format("Błąd naliczania podstawy urlopu.\nElementy typu '{0}' są przeliczane zgodnie ze współczynnikiem '{1}'.\nProgram nie potrafi skonwertować tego współczynnika do typu 'DoubleCy'.", definicja, name))
             {
             }
         }
@@ -1639,22 +1639,16 @@ namespace dorbenor.timetracking.place.Nieobecnosci
             /// </summary>
             protected Periods GetOkresyZatrudnienia(Soneta.Kadry.Wydzial wydział)
             {
-                Periods periods1 = Periods.Empty;
+                Periods okresy = Periods.Empty;
                 foreach (Soneta.Kadry.PracHistoria pracHistoria in this.Pracownik.Historia)
                 {
                     if (pracHistoria.Etat.Wydzial != null && (object)((Soneta.Kadry.KadryModule.WydzialRow)pracHistoria.Etat.Wydzial).AgencjaPT.WydziałKlienta == (object)wydział && pracHistoria.Etat.PracownikTymczasowy)
                     {
-                        Periods periods2 = periods1;
-                        Periods periods3 = periods2 + pracHistoria.Etat.EfektywnyOkres;
-                        periods1 = periods3;
+                        okresy += pracHistoria.Etat.EfektywnyOkres;
                     }
                 }
-                Periods p = periods1.ToFlat();
-                object[] objArray = new object[1]
-                {
-           (object) p
-                };
-                this.Log.WriteLine("Wszystkie okresy zatrudnienia: {0}", objArray);
+                Periods p = okresy.ToFlat();
+                this.Log.WriteLine("Wszystkie okresy zatrudnienia: {0}", p);
                 return p;
             }
 
@@ -1663,11 +1657,7 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                 Soneta.Kadry.Wydzial wydział = this.Pracownik[this.Składnik.Okres.To].Etat.Wydzial;
                 if ((object)wydział != null)
                     wydział = ((Soneta.Kadry.KadryModule.WydzialRow)wydział).AgencjaPT.WydziałKlienta;
-                object[] objArray = new object[1]
-                {
-           (object) wydział
-                };
-                this.Log.WriteLine("Zatrudnienie w wydziale: {0}", objArray);
+                this.Log.WriteLine("Zatrudnienie w wydziale: {0}", wydział);
                 return wydział;
             }
         }
@@ -1686,8 +1676,8 @@ namespace dorbenor.timetracking.place.Nieobecnosci
               out CzasDni praca)
             {
                 Dictionary<string, double> dictionaryDni = new Dictionary<string, double>();
-                Dictionary<string, double> dictionary1 = new Dictionary<string, double>();
-                Dictionary<string, double> dictionary2 = new Dictionary<string, double>();
+                Dictionary<string, double> potrąceniaDni = new Dictionary<string, double>();
+                Dictionary<string, double> potrąceniaGodz = new Dictionary<string, double>();
                 podstawaDni = 0.0;
                 podstawaGodz = 0.0;
                 praca = CzasDni.Empty;
@@ -1703,11 +1693,7 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                             // With "last period only", just the continuous stretch that contains
                             // the day before the current element starts is kept.
                             okresyZatrudnienia = Periods.New(okresyZatrudnienia[okres.From - 1]);
-                            object[] objArray1 = new object[1]
-                            {
-                                (object) okresyZatrudnienia
-                            };
-                            this.Log.WriteLine("Ostatni ciągły okres zatrudnienia: {0}", objArray1);
+                            this.Log.WriteLine("Ostatni ciągły okres zatrudnienia: {0}", okresyZatrudnienia);
                         }
                         FromTo miesiąc = (FromTo)new YearMonth(this.Składnik.Okres.To);
                         FromTo b;
@@ -1722,15 +1708,11 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                             FromTo fromTo = okresyZatrudnienia[okresyZatrudnienia.To];
                             b = new FromTo(Soneta.Types.Date.MinValue, Soneta.Types.Date.Min(miesiąc.To, fromTo.To));
                         }
-                        Periods periods = okresyZatrudnienia * b;
-                        object[] objArray2 = new object[1]
+                        Periods okresyPodstawy = okresyZatrudnienia * b;
+                        this.Log.WriteLine("Okresy wliczane do podstawy: {0}", okresyPodstawy);
+                        if (okresyPodstawy != FromTo.Empty)
                         {
-               (object) periods
-                        };
-                        this.Log.WriteLine("Okresy wliczane do podstawy: {0}", objArray2);
-                        if (periods != FromTo.Empty)
-                        {
-                            praca = this.Pracownik.Czasy.KalkPracy.PracaRozliczana(periods);
+                            praca = this.Pracownik.Czasy.KalkPracy.PracaRozliczana(okresyPodstawy);
                             object[] objArray3 = new object[2]
                             {
                  (object) praca.Czas,
@@ -1742,14 +1724,14 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                                 this.Log.WriteLine("Elementy wliczane do podstawy");
                                 using (Log.Indent indent = this.Log.IncrementIndent())
                                 {
-                                    foreach (FromTo fromTo in periods)
+                                    foreach (FromTo fromTo in okresyPodstawy)
                                     {
                                         foreach (WypElement wypElement in (IEnumerable)this.Pracownik.Elementy[fromTo])
                                         {
                                             if (!wypElement.RozliczenieStorna)
                                             {
-                                                bool flag = ekwiwalent ? ((PlaceModule.WypElementRow)wypElement).Definicja.Nieobecnosci.Ekwiwalent.Typ != TypPodstawyUrlopu.Brak : ((PlaceModule.WypElementRow)wypElement).Definicja.Nieobecnosci.Urlop.Typ != TypPodstawyUrlopu.Brak;
-                                                if (flag)
+                                                bool wliczany = ekwiwalent ? ((PlaceModule.WypElementRow)wypElement).Definicja.Nieobecnosci.Ekwiwalent.Typ != TypPodstawyUrlopu.Brak : ((PlaceModule.WypElementRow)wypElement).Definicja.Nieobecnosci.Urlop.Typ != TypPodstawyUrlopu.Brak;
+                                                if (wliczany)
                                                 {
                                                     string key = NaliczanieUrlop.AddWgŹródła(dictionaryDni, wypElement, (double)wypElement.Wartosc);
                                                     object[] objArray4 = new object[4]
@@ -1780,8 +1762,8 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                                                 FromTo okres = this.Element.Okres;
                                                 if (okres.Contains(wypSkladnik.Okres.To) && wypSkladnik.Dni != 0 && (wypSkladnik.Czas != Soneta.Types.Time.Zero && ((PlaceModule.DefinicjaElementuRow)wypSkladnik.Element.Definicja).Algorytm.Priorytet < ((PlaceModule.DefinicjaElementuRow)this.Element.Definicja).Algorytm.Priorytet))
                                                 {
-                                                    NaliczanieUrlop.AddWgŹródła(dictionary1, wypSkladnik.Element, (double)wypSkladnik.Wartosc / (double)wypSkladnik.Dni);
-                                                    string key = NaliczanieUrlop.AddWgŹródła(dictionary2, wypSkladnik.Element, (double)wypSkladnik.Wartosc / wypSkladnik.Czas.TotalHours);
+                                                    NaliczanieUrlop.AddWgŹródła(potrąceniaDni, wypSkladnik.Element, (double)wypSkladnik.Wartosc / (double)wypSkladnik.Dni);
+                                                    string key = NaliczanieUrlop.AddWgŹródła(potrąceniaGodz, wypSkladnik.Element, (double)wypSkladnik.Wartosc / wypSkladnik.Czas.TotalHours);
                                                     object[] objArray4 = new object[9]
                                                     {
                                (object) wypSkladnik.Element.Definicja.Nazwa,
@@ -1821,20 +1803,20 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                                         this.Log.WriteLine("{0}, z poprzednich: {1}/{2}={3}/godz., {4}/{5}={6}/dzień", objArray4);
                                         using (Log.Indent indent2 = this.Log.IncrementIndent())
                                         {
-                                            if (dictionary1.ContainsKey(key))
+                                            if (potrąceniaDni.ContainsKey(key))
                                             {
                                                 object[] objArray1 = new object[2]
                                                 {
-                         (object) dictionary2[key],
-                         (object) dictionary1[key]
+                         potrąceniaGodz[key],
+                         potrąceniaDni[key]
                                                 };
                                                 this.Log.WriteLine("aktualna: {0}/godz., {1}/dzień", objArray1);
                                                 // The higher of the past average and the current
                                                 // reduction rate is kept.
-                                                if (podstawaDni1 < dictionary1[key])
-                                                    podstawaDni1 = dictionary1[key];
-                                                if (podstawaGodz1 < dictionary2[key])
-                                                    podstawaGodz1 = dictionary2[key];
+                                                if (podstawaDni1 < potrąceniaDni[key])
+                                                    podstawaDni1 = potrąceniaDni[key];
+                                                if (podstawaGodz1 < potrąceniaGodz[key])
+                                                    podstawaGodz1 = potrąceniaGodz[key];
                                                 object[] objArray5 = new object[2]
                                                 {
                          (object) podstawaGodz1,
@@ -1936,43 +1918,43 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                 // form the base. Otherwise the base is the last 90 days of employment in the
                 // window. Example: if the last stretch lasts 40 days, it is taken whole and the
                 // remaining 50 days come from the end of the stretch before it.
-                int numerator = System.Math.Min(3, miesiące.Count);
-                Periods periods1 = Periods.Empty;
-                int num3 = miesiące.Count - numerator;
-                while (num3 < miesiące.Count)
+                int liczbaMiesięcy = System.Math.Min(3, miesiące.Count);
+                Periods okresyPodstawy = Periods.Empty;
+                int nrMiesiąca = miesiące.Count - liczbaMiesięcy;
+                while (nrMiesiąca < miesiące.Count)
                 {
-                    FromTo fromTo = miesiące[num3];
+                    FromTo fromTo = miesiące[nrMiesiąca];
                     if (fromTo != (FromTo)(YearMonth)fromTo.To)
                     {
-                        periods1 = Periods.Empty;
+                        okresyPodstawy = Periods.Empty;
                         break;
                     }
-                    periods1 += fromTo;
-                    ++num3;
+                    okresyPodstawy += fromTo;
+                    ++nrMiesiąca;
                 }
-                if (periods1 != Periods.Empty)
+                if (okresyPodstawy != Periods.Empty)
                 {
-                    other = periods1.ToFlat();
-                    this.Log.WriteLine($"Podstawa wyliczana z ostatnich {periods1.Count} miesięcy kalendarzowych: {other}");
+                    other = okresyPodstawy.ToFlat();
+                    this.Log.WriteLine($"Podstawa wyliczana z ostatnich {okresyPodstawy.Count} miesięcy kalendarzowych: {other}");
                     return other;
                 }
-                int num4 = 0;
-                int num5 = other.Count - 1;
-                while (num5 >= 0)
+                int dni = 0;
+                int nrOkresu = other.Count - 1;
+                while (nrOkresu >= 0)
                 {
-                    FromTo fromTo = other[num5];
-                    if (num4 + fromTo.Days >= 90)
+                    FromTo fromTo = other[nrOkresu];
+                    if (dni + fromTo.Days >= 90)
                     {
-                        FromTo okres = new FromTo(fromTo.To - 90 + num4 + 1, fromTo.To);
-                        periods1 += okres;
+                        FromTo okres = new FromTo(fromTo.To - 90 + dni + 1, fromTo.To);
+                        okresyPodstawy += okres;
                         break;
                     }
-                    periods1 += fromTo;
-                    num4 += fromTo.Days;
-                    --num5;
+                    okresyPodstawy += fromTo;
+                    dni += fromTo.Days;
+                    --nrOkresu;
                 }
-                other = periods1.ToFlat();
-                this.Log.WriteLine($"Podstawa wyliczana z ostatnich {periods1.Days} dni: {other}");
+                other = okresyPodstawy.ToFlat();
+                this.Log.WriteLine($"Podstawa wyliczana z ostatnich {okresyPodstawy.Days} dni: {other}");
                 return other;
             }
 
@@ -1995,17 +1977,17 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                 else
                 {
                     Soneta.Types.Time czas = kalkulator.PracaRozliczana(element.Okres * okres).Czas;
-                    Soneta.Types.Time time = Soneta.Types.Time.Empty;
+                    Soneta.Types.Time czasElementu = Soneta.Types.Time.Empty;
                     if (czas == Soneta.Types.Time.Zero)
                     {
                         wartość = 0.0;
                     }
                     else
                     {
-                        time = kalkulator.PracaRozliczana(element.Okres).Czas;
-                        wartość *= czas.TotalHours / time.TotalHours;
+                        czasElementu = kalkulator.PracaRozliczana(element.Okres).Czas;
+                        wartość *= czas.TotalHours / czasElementu.TotalHours;
                     }
-                    this.Log.WriteLine($"* {element.Definicja} ({element.Okres}) proporcjonalnie: {element.Wartosc} * {czas} / {time} = {wartość}");
+                    this.Log.WriteLine($"* {element.Definicja} ({element.Okres}) proporcjonalnie: {element.Wartosc} * {czas} / {czasElementu} = {wartość}");
                 }
                 return wartość;
             }
@@ -2100,9 +2082,9 @@ namespace dorbenor.timetracking.place.Nieobecnosci
             /// </summary>
             public int LiczbaMies(int max)
             {
-                int num;
-                this.LiczPraca(max, out CzasDni _, out num);
-                return num;
+                int liczbaMies;
+                this.LiczPraca(max, out CzasDni _, out liczbaMies);
+                return liczbaMies;
             }
 
             private void LiczPraca(int max, out CzasDni czas, out int liczbaMies)
@@ -2127,9 +2109,8 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                             };
                             this.Log.WriteLine("{0}: {1}", objArray);
                             czas += czasDni;
-                            int num = liczbaMies + 1;
-                            liczbaMies = num;
-                            if (num == max)
+                            ++liczbaMies;
+                            if (liczbaMies == max)
                                 break;
                         }
                     }
