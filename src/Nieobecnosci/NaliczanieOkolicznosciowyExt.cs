@@ -55,7 +55,7 @@ namespace dorbenor.timetracking.place.Nieobecnosci
             }
             foreach (WypElement wypElement in list)
             {
-                bool flag = false;
+                bool wliczane = false;
                 bool rozliczane = false;
                 bool indywidualnie = false;
                 bool zero = false;
@@ -71,17 +71,17 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                             zero = true;
                             break;
                         }
-                        flag = true;
+                        wliczane = true;
                         break;
                     case TypPodstawyUrlopu.Wynagrodzenia3M:
-                        flag = true;
+                        wliczane = true;
                         break;
                     case TypPodstawyUrlopu.ZasadyWspolczynnikaUrlopu:
                         // Monthly-rate staff are treated like averaged elements; any other rate
                         // type goes through the individual coefficient.
                         if (this.Pracownik[wypElement.Okres.To].Etat.Zaszeregowanie.RodzajStawki == RodzajStawkiZaszeregowania.Miesięczna)
                         {
-                            flag = true;
+                            wliczane = true;
                             break;
                         }
                         indywidualnie = true;
@@ -100,16 +100,16 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                         {
                             // An averaged element falls back to nominal value when there are no
                             // worked days, because dividing by zero days is not possible.
-                            if (rozliczane || indywidualnie || flag && praca.Dni == 0)
+                            if (rozliczane || indywidualnie || wliczane && praca.Dni == 0)
                             {
-                                if (flag)
+                                if (wliczane)
                                     Log.WriteLine("Wchodzi wg wartości nominalnej (dni pracy==0)");
                                 else
                                     Log.WriteLine("Wchodzi wg wartości nominalnej");
                                 double podstawa;
-                                Time time;
-                                WyliczWartośćElementu(wypElement, norma.Czas, false, out podstawa, out time);
-                                Log.WriteLine("Wartość: {0}/{1}", (object)podstawa, (object)time);
+                                Time czasElementu;
+                                WyliczWartośćElementu(wypElement, norma.Czas, false, out podstawa, out czasElementu);
+                                Log.WriteLine("Wartość: {0}/{1}", podstawa, czasElementu);
                                 if (indywidualnie)
                                 {
                                     // The value -1 marks the coefficient as not yet computed, so
@@ -122,11 +122,11 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                                 }
                                 // A zero element time gives a zero hourly rate instead of a
                                 // division by zero.
-                                double podstawaWg = time == Time.Zero ? 0.0 : podstawa / time.TotalHours;
+                                double podstawaWg = czasElementu == Time.Zero ? 0.0 : podstawa / czasElementu.TotalHours;
                                 Log.WriteLine("Podstawa/h: {0}", (object)podstawaWg);
                                 czas1 += podstawaWg;
                             }
-                            else if (flag)
+                            else if (wliczane)
                             {
                                 Log.WriteLine("Element: {0}", (object)wypElement.ToLog());
                                 double num = (double)wypElement.Wartosc;
@@ -184,9 +184,9 @@ namespace dorbenor.timetracking.place.Nieobecnosci
             bool rok1_2024 = this.Składnik.Okres.To.Year >= 2024;
             using (Log.IncrementIndent())
             {
-                double db1;
-                double db2;
-                double db3;
+                double podstawaAktualna;
+                double wliczajCzas;
+                double wliczajDni;
                 FromTo okresZatrudnienia = this.OkresZatrudnienia(this.Składnik.Okres.From);
                 Log.WriteLine("Okres zatrudnienia:      {0}", (object)okresZatrudnienia);
                 // Employment is intersected with the calendar month of the period start, so norms
@@ -198,57 +198,57 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                 CzasDni pracowany = this.Pracownik.Czasy.Praca(okres);
                 // Downtime is subtracted only when a zone definition with this exact name exists;
                 // otherwise worked time stays uncorrected.
-                DefinicjaStrefy stref1 = KalendModule.GetInstance((ISessionable)this.Pracownik).DefinicjeStref.WgNazwy["$Przestój"];
-                if (stref1 != null)
+                DefinicjaStrefy przestoj = KalendModule.GetInstance((ISessionable)this.Pracownik).DefinicjeStref.WgNazwy["$Przestój"];
+                if (przestoj != null)
                 {
-                    CzasDni czasDni = this.Pracownik.Czasy.Praca(okres, stref1);
+                    CzasDni czasDni = this.Pracownik.Czasy.Praca(okres, przestoj);
                     pracowany = pracowany - czasDni;
                     Log.WriteLine("Przestój:                {0}/{1}", (object)czasDni.Czas, (object)czasDni.Dni);
                 }
                 Log.WriteLine("Czas przepracowany:      {0}/{1}", (object)pracowany.Czas, (object)pracowany.Dni);
                 // Adds the net time of the WP/OWP/NDO/ONG/PNDW zones and a day count derived from
                 // it; the correction can be negative and lower worked time.
-                CzasDni czasDni1 = this.DoliczGodzinyPracyUbs(okres, 1, pracowany.Czas);
-                pracowany = new CzasDni(pracowany.Czas + czasDni1.Czas, pracowany.Dni + czasDni1.Dni);
+                CzasDni korektaUbs = this.DoliczGodzinyPracyUbs(okres, 1, pracowany.Czas);
+                pracowany = new CzasDni(pracowany.Czas + korektaUbs.Czas, pracowany.Dni + korektaUbs.Dni);
                 Log.WriteLine("Czas przepracowany po przeliczeniu UBS:      {0}/{1}", (object)pracowany.Czas, (object)pracowany.Dni);
                 Log.WriteLine("Wyliczanie podstaw");
                 using (Log.IncrementIndent())
-                    this.LiczPodstawy(okres, norma, pracowany, out db1, out db2, out db3);
+                    this.LiczPodstawy(okres, norma, pracowany, out podstawaAktualna, out wliczajCzas, out wliczajDni);
 
-                Log.WriteLine("Podstawa wg aktualnej:   {0}", (object)db1);
-                Log.WriteLine("Podstawa 'wliczaj':      {0}/{1}", (object)db2, (object)db3);
-                CzasDni czasDni2;
+                Log.WriteLine("Podstawa wg aktualnej:   {0}", podstawaAktualna);
+                Log.WriteLine("Podstawa 'wliczaj':      {0}/{1}", wliczajCzas, wliczajDni);
+                CzasDni normaNieobecnosci;
                 if (this.Nieobecność == null)
                 {
-                    czasDni2 = CzasDni.Empty;
+                    normaNieobecnosci = CzasDni.Empty;
                 }
                 else
                 {
-                    czasDni2 = OkresNieobecności.Norma(this.Pracownik.Czasy.KalkPlanu, this.Nieobecność, this.Składnik.Okres);
-                    Log.WriteLine("Norma w okresie nieobecności:  {0}/{1}", (object)czasDni2.Czas, (object)czasDni2.Dni);
+                    normaNieobecnosci = OkresNieobecności.Norma(this.Pracownik.Czasy.KalkPlanu, this.Nieobecność, this.Składnik.Okres);
+                    Log.WriteLine("Norma w okresie nieobecności:  {0}/{1}", normaNieobecnosci.Czas, normaNieobecnosci.Dni);
                 }
                 // Hourly and daily variants of the averaged base scaled by the absence norm; for
                 // example 20 per hour over 16 hours gives 320, and 150 per day over 2 days gives
                 // 300, so the hourly variant wins.
-                double d1 = db2 * czasDni2.Czas.TotalHours;
-                double d2 = db3 * (double)czasDni2.Dni;
+                double wgCzasu = wliczajCzas * normaNieobecnosci.Czas.TotalHours;
+                double wgDni = wliczajDni * (double)normaNieobecnosci.Dni;
                 bool zawszeWgDni = this.ZawszeWgDni;
                 // The comparison lines are logged only for periods before the year threshold,
                 // matching the branch that still chooses between hours and days.
-                bool flag = !rok1_2024 ? true : false;
-                if (flag)
+                bool wyborMetody = !rok1_2024 ? true : false;
+                if (wyborMetody)
                 {
-                    Log.WriteLine("Wybór metody (czas/dni):  {0}/{1}", (object)d1, (object)d2);
+                    Log.WriteLine("Wybór metody (czas/dni):  {0}/{1}", wgCzasu, wgDni);
                     Log.WriteLine("Elementy 'wliczać':       {0}", (object)(zawszeWgDni ? "zawsze wg dni" : "wg korzystniejszej czas/dni"));
                 }
                 // A negative sum of the current and averaged bases is reset to zero for both
-                // parts, so a negative correction cannot yield a negative base; db3 is left
+                // parts, so a negative correction cannot yield a negative base; wliczajDni is left
                 // unchanged.
-                if (rok1_2024 && (db1 + db2 < 0.0) )
+                if (rok1_2024 && (podstawaAktualna + wliczajCzas < 0.0) )
                 {
-                    Log.WriteLine("Wyzerowano ujemnę podstawę({0})", db1 + db2);
-                    db1 = 0.0;
-                    db2 = 0.0;
+                    Log.WriteLine("Wyzerowano ujemnę podstawę({0})", podstawaAktualna + wliczajCzas);
+                    podstawaAktualna = 0.0;
+                    wliczajCzas = 0.0;
                 }
                 Log.WriteLine("Podsumowanie");
 
@@ -256,17 +256,17 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                 {
                     // This condition mirrors the storage branches below so the summary logs the
                     // same split that is written to the component.
-                    if (rok1_2024 || !zawszeWgDni && d1 > d2)
+                    if (rok1_2024 || !zawszeWgDni && wgCzasu > wgDni)
                     {
-                        Log.WriteLine("Podstawa razem:  {0}", (db1 + db2));
+                        Log.WriteLine("Podstawa razem:  {0}", (podstawaAktualna + wliczajCzas));
                     }
                     else
                     {
-                        Log.WriteLine("Podstawa ~czas:  {0}", (db1));
-                        Log.WriteLine("Podstawa ~dni:   {0}", (object)db3);
+                        Log.WriteLine("Podstawa ~czas:  {0}", (podstawaAktualna));
+                        Log.WriteLine("Podstawa ~dni:   {0}", wliczajDni);
                     }
-                    Log.WriteLine("Czas:  {0}", (object)czasDni2.Czas);
-                    Log.WriteLine("Dni:   {0}", (object)czasDni2.Dni);
+                    Log.WriteLine("Czas:  {0}", normaNieobecnosci.Czas);
+                    Log.WriteLine("Dni:   {0}", normaNieobecnosci.Dni);
                 }
                 if (!this.logOnly)
                 {
@@ -274,25 +274,25 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                     // base is stored and time and days on the component are not touched.
                     if (this.Nieobecność == null)
                     {
-                        this.Składnik.Podstawa1 = new Soneta.Types.DoubleCy(db1 + db2);
+                        this.Składnik.Podstawa1 = new Soneta.Types.DoubleCy(podstawaAktualna + wliczajCzas);
                     }
                     else
                     {
-                        this.Składnik.Czas = czasDni2.Czas;
-                        this.Składnik.Dni = czasDni2.Dni;
+                        this.Składnik.Czas = normaNieobecnosci.Czas;
+                        this.Składnik.Dni = normaNieobecnosci.Dni;
                         if (rok1_2024)
                         {
-                            this.Składnik.Podstawa1 = new Soneta.Types.DoubleCy(db1 + db2);
+                            this.Składnik.Podstawa1 = new Soneta.Types.DoubleCy(podstawaAktualna + wliczajCzas);
                             this.Składnik.Podstawa2 = (Soneta.Types.DoubleCy)0M;
                         }
-                        else if (zawszeWgDni || d1 <= d2)
+                        else if (zawszeWgDni || wgCzasu <= wgDni)
                         {
-                            this.Składnik.Podstawa1 = new Soneta.Types.DoubleCy(db1);
-                            this.Składnik.Podstawa2 = new Soneta.Types.DoubleCy(db3);
+                            this.Składnik.Podstawa1 = new Soneta.Types.DoubleCy(podstawaAktualna);
+                            this.Składnik.Podstawa2 = new Soneta.Types.DoubleCy(wliczajDni);
                         }
                         else
                         {
-                            this.Składnik.Podstawa1 = new Soneta.Types.DoubleCy(db1 + db2);
+                            this.Składnik.Podstawa1 = new Soneta.Types.DoubleCy(podstawaAktualna + wliczajCzas);
                             this.Składnik.Podstawa2 = (Soneta.Types.DoubleCy)0.0M;
                         }
                     }

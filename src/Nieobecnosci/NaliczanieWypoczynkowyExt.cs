@@ -55,7 +55,7 @@ namespace dorbenor.timetracking.place.Nieobecnosci
         });
             this.Log.WriteLine("ROZLICZANY OKRES:        {0}", new object[1]
             {
-        (object) this.Składnik.Okres.ToString((string) null, (IFormatProvider) new CultureInfo("pl-PL"))
+        this.Składnik.Okres.ToString((string) null, new CultureInfo("pl-PL"))
             });
             if (this.Nieobecność == null)
             {
@@ -84,38 +84,34 @@ namespace dorbenor.timetracking.place.Nieobecnosci
             }
             else
             {
-                FromTo fromTo1 = this.Składnik.Okres;
                 // Periods ending in 2004 or later combine all bases into Podstawa1 and clamp
                 // negatives. Earlier periods keep the time basis and the day basis apart.
-                bool flag = fromTo1.To.Year >= 2004;
-                fromTo1 = this.Składnik.Okres;
-                FromTo fromTo2 = this.OkresZatrudnienia(fromTo1.From);
+                bool urlop2004 = this.Składnik.Okres.To.Year >= 2004;
+                FromTo okresZatrudnienia = this.OkresZatrudnienia(this.Składnik.Okres.From);
                 this.Log.WriteLine("Okres zatrudnienia:      {0}", new object[1]
                 {
-          (object) fromTo2.ToString((string) null, (IFormatProvider) new CultureInfo("pl-PL"))
+          okresZatrudnienia.ToString((string) null, new CultureInfo("pl-PL"))
                 });
-                fromTo1 = this.Element.Okres;
                 // This is the month count used for elements with small variations, taken on the
                 // element period's end date.
-                int maxMies = this.Wylicz_MaxMies(fromTo1.To);
+                int maxMies = this.Wylicz_MaxMies(this.Element.Okres.To);
                 this.Log.WriteLine("Max.ilość miesięcy ~dni/czasu: {0}", new object[1]
                 {
           (object) maxMies
                 });
-                fromTo1 = this.Element.Okres;
                 // This is the month count used for elements with large variations in amount, taken
                 // on the element period's end date.
-                int podstawaUrlopuZmienne = this.Pracownik[fromTo1.To].Nieobecnosci.PodstawaUrlopuZmienne;
+                int podstawaUrlopuZmienne = this.Pracownik[this.Element.Okres.To].Nieobecnosci.PodstawaUrlopuZmienne;
                 this.Log.WriteLine("Max.ilość miesięcy ~dni/czasu (elementy o znacznych wahaniach wysokości): {0}", new object[1]
                 {
           (object) podstawaUrlopuZmienne
                 });
                 this.Log.WriteLine("Wyliczanie podstawy ~dni/czasu");
                 bool bdni;
-                double num1;
-                double num2;
+                double pdni;
+                double pdniZm;
                 using (this.Log.IncrementIndent())
-                    this.WyliczWliczać1M(fromTo2, maxMies, podstawaUrlopuZmienne, flag, out bdni, out num1, out num2);
+                    this.WyliczWliczać1M(okresZatrudnienia, maxMies, podstawaUrlopuZmienne, urlop2004, out bdni, out pdni, out pdniZm);
                 // If neither pass found a month to average, the basis is computed the other way
                 // instead.
                 if (!bdni)
@@ -128,17 +124,16 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                     this.WyliczJakOkolicznościowy();
                     return;
                 }
-                FromTo zatrmies = fromTo2;
-                fromTo1 = this.Składnik.Okres;
+                FromTo zatrmies = okresZatrudnienia;
                 // This narrows the employment period to the calendar month in which the settled
                 // period starts. The norm and the current-month basis are then taken over that
                 // overlap only.
-                FromTo fromTo3 = zatrmies * new YearMonth(fromTo1.From);
+                FromTo okres = zatrmies * new YearMonth(this.Składnik.Okres.From);
                 this.Log.WriteLine("Zatrudnienie w miesiącu: {0}", new object[1]
                 {
-          (object) fromTo3.ToString((string) null, (IFormatProvider) new CultureInfo("pl-PL"))
+          okres.ToString((string) null, new CultureInfo("pl-PL"))
                 });
-                var norma = this.Pracownik.Czasy.Norma(fromTo3);
+                var norma = this.Pracownik.Czasy.Norma(okres);
                 Time czas = norma.Czas;
                 this.Log.WriteLine("Norma czasu pracy w miesiącu:  {0}", new object[1]
                 {
@@ -148,7 +143,7 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                 double pczas;
                 using (this.Log.IncrementIndent())
                 {
-                    this.WyliczWliczaćAktualną(fromTo3, czas, out pczas);
+                    this.WyliczWliczaćAktualną(okres, czas, out pczas);
                     this.Log.WriteLine("Podstawa ~czas:  {0}", new object[1]
                     {
             (object) pczas
@@ -157,7 +152,7 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                 this.Log.WriteLine("Podsumowanie");
                 using (this.Log.IncrementIndent())
                 {
-                    if (!flag)
+                    if (!urlop2004)
                     {
                         this.Log.WriteLine("Podstawa ~czas:  {0}", new object[1]
                         {
@@ -165,26 +160,26 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                         });
                         this.Log.WriteLine("Podstawa ~dni:   {0}", new object[1]
                         {
-              (object) (num1 + num2)
+              pdni + pdniZm
                         });
                     }
                     else
                     {
                         // A negative total zeroes all three parts, so the stored basis is never
                         // below zero. This applies only on the 2004+ path.
-                        if (pczas + num1 + num2 < 0.0)
+                        if (pczas + pdni + pdniZm < 0.0)
                         {
                             this.Log.WriteLine("Wyzerowano ujemnę podstawę({0})", new object[1]
                             {
-                (object) (pczas + num1 + num2)
+                pczas + pdni + pdniZm
                             });
                             pczas = 0.0;
-                            num1 = 0.0;
-                            num2 = 0.0;
+                            pdni = 0.0;
+                            pdniZm = 0.0;
                         }
                         this.Log.WriteLine("Podstawa razem:  {0}", new object[1]
                         {
-              (object) (pczas + num1 + num2)
+              pczas + pdni + pdniZm
                         });
                     }
                     this.Log.WriteLine("Czas:  {0}", new object[1]
@@ -204,18 +199,18 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                 // their earlier values.
                 if (this.Nieobecność == null)
                 {
-                    this.Składnik.Podstawa1 = new DoubleCy(pczas + num1 + num2);
+                    this.Składnik.Podstawa1 = new DoubleCy(pczas + pdni + pdniZm);
                     return;
                 }
-                else if (flag)
+                else if (urlop2004)
                 {
-                    this.Składnik.Podstawa1 = new DoubleCy(pczas + num1 + num2);
+                    this.Składnik.Podstawa1 = new DoubleCy(pczas + pdni + pdniZm);
                     this.Składnik.Podstawa2 = DoubleCy.Zero;
                 }
                 else
                 {
                     this.Składnik.Podstawa1 = new DoubleCy(pczas);
-                    this.Składnik.Podstawa2 = new DoubleCy(num1 + num2);
+                    this.Składnik.Podstawa2 = new DoubleCy(pdni + pdniZm);
                 }
                 // Czas and Dni come from the absence's norm within the settled period, not from
                 // the employment norm.
@@ -304,10 +299,10 @@ namespace dorbenor.timetracking.place.Nieobecnosci
 
         private void WyliczTymczasowy2017(CzasDni normanie)
         {
-            double num1;
+            double pdni;
             double pczas;
             CzasDni czasDni;
-            new NaliczanieUrlop.PracownikTymczasowy2017(this).Wylicz_Podstawa(false, out num1, out pczas, out czasDni);
+            new NaliczanieUrlop.PracownikTymczasowy2017(this).Wylicz_Podstawa(false, out pdni, out pczas, out czasDni);
             if (this.Element.Definicja.Zaokraglenie.Podstawa)
             {
                 pczas = Soneta.Tools.Math.Round(pczas, 2);
@@ -336,9 +331,9 @@ namespace dorbenor.timetracking.place.Nieobecnosci
             this.Log.WriteLine("Start naliczania: " + this.StartNaliczania.ToString());
             this.Log.WriteLine("Elementy o małych wahaniach wysokości");
             double pczas = 0.0;
-            Time pwIOO = Time.Zero;
+            Time przepracowany = Time.Zero;
             using (this.Log.IncrementIndent())
-                bdni = this.Wylicz_PodstawaDni(zatrudnienie, maxMies, false, urlop2004, out razem, false, false, out pczas, out pwIOO);
+                bdni = this.Wylicz_PodstawaDni(zatrudnienie, maxMies, false, urlop2004, out razem, false, false, out pczas, out przepracowany);
             this.Log.WriteLine("Elementy o znacznych wahaniach wysokości");
             using (this.Log.IncrementIndent())
             {
@@ -350,31 +345,31 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                     this.Log.WriteLine("Brak definicji elementów o znacznych wahaniach wysokości");
                 }
             }
-            int num = 0;
+            int mies = 0;
             double pdni = razem;
             YearMonth yearMonth = new YearMonth(this.StartNaliczania);
             // razem is reused. Its first-pass value is saved in pdni and it now carries the final
             // basis. pdniZm is returned separately and the caller adds it.
             razem = 0.0;
             Time totalStrefyWliczane = Time.Zero;
-            var mapaM = new Dictionary<YearMonth, Time>();
+            var miesiace = new Dictionary<YearMonth, Time>();
             // This walks back at most maxMies whole months before StartNaliczania, but stops at
             // the first month that has no overlap with the employment period.
-            while (num < maxMies)
+            while (mies < maxMies)
             {
                 yearMonth = yearMonth.AddMonths(-1);
                 // The month gets its log entry before the employment check, so a month with no
                 // overlapping employment still appears as zero, and then the loop stops. Months
                 // only move backwards, so Add never sees a duplicate key.
-                mapaM.Add(yearMonth, Time.Zero);
-                FromTo fromTo = zatrudnienie * yearMonth.ToFromTo();
-                if (fromTo == FromTo.Empty)
+                miesiace.Add(yearMonth, Time.Zero);
+                FromTo zatrudnienieWMiesiacu = zatrudnienie * yearMonth.ToFromTo();
+                if (zatrudnienieWMiesiacu == FromTo.Empty)
                 {
                     break;
                 }
                 else
                 {
-                    foreach (Date day in fromTo)
+                    foreach (Date day in zatrudnienieWMiesiacu)
                     {
                         DzienPracy dniPracy = this.Pracownik.DniPracy[day];
 
@@ -419,21 +414,21 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                                     }
                                 }
                             }
-                            mapaM[yearMonth] += appendDay;
+                            miesiace[yearMonth] += appendDay;
                         }
                     }
                 }
 
-                num++;
+                mies++;
             }
-            // This keeps the unadjusted hours so the log can show the sum as rTime + zones =
+            // This keeps the unadjusted hours so the log can show the sum as przepracowanyBezStref + zones =
             // total.
-            Time rTime = pwIOO;
-            pwIOO = (Time)(pwIOO + totalStrefyWliczane);
+            Time przepracowanyBezStref = przepracowany;
+            przepracowany = przepracowany + totalStrefyWliczane;
             // The per-hour basis is pczas over the adjusted hours. For example, pczas 4800 with
             // 160 h worked, plus 8 h of added zones, gives 4800 / 168 ≈ 28.57. If the adjusted
             // hours are zero or negative, the value from the first pass is kept instead.
-            razem = pwIOO.TotalHours > 0 ? pczas / pwIOO.TotalHours : pdni;
+            razem = przepracowany.TotalHours > 0 ? pczas / przepracowany.TotalHours : pdni;
 
             // The month breakdown is only logged when a non-zero basis came out.
             if (razem != 0)
@@ -443,12 +438,12 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                 this.Log.WriteLine("Wliczane miesiące");
                 using (this.Log.IncrementIndent())
                 {
-                    foreach (KeyValuePair<YearMonth, Time> entry in mapaM)
+                    foreach (KeyValuePair<YearMonth, Time> entry in miesiace)
                     {
-                        this.Log.WriteLine("{0}: {1}", entry.Key.ToString((string?)null, (IFormatProvider)new CultureInfo("pl-PL")), entry.Value);
+                        this.Log.WriteLine("{0}: {1}", entry.Key.ToString((string?)null, new CultureInfo("pl-PL")), entry.Value);
                     }
                 }
-                this.Log.WriteLine("Razem czas przepracowany: {0} + {1} = {2}", (object)rTime, (object)totalStrefyWliczane, (object)pwIOO);
+                this.Log.WriteLine("Razem czas przepracowany: {0} + {1} = {2}", przepracowanyBezStref, totalStrefyWliczane, przepracowany);
             }
             this.Log.WriteLine("Podstawa ~dni/godz BRIRITOR:       {0}", new object[1]
             {
