@@ -1676,8 +1676,8 @@ namespace dorbenor.timetracking.place.Nieobecnosci
               out CzasDni praca)
             {
                 Dictionary<string, double> dictionaryDni = new Dictionary<string, double>();
-                Dictionary<string, double> potrąceniaDni = new Dictionary<string, double>();
-                Dictionary<string, double> potrąceniaGodz = new Dictionary<string, double>();
+                Dictionary<string, double> pomniejszeniaDni = new Dictionary<string, double>();
+                Dictionary<string, double> pomniejszeniaGodz = new Dictionary<string, double>();
                 podstawaDni = 0.0;
                 podstawaGodz = 0.0;
                 praca = CzasDni.Empty;
@@ -1762,8 +1762,8 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                                                 FromTo okres = this.Element.Okres;
                                                 if (okres.Contains(wypSkladnik.Okres.To) && wypSkladnik.Dni != 0 && (wypSkladnik.Czas != Soneta.Types.Time.Zero && ((PlaceModule.DefinicjaElementuRow)wypSkladnik.Element.Definicja).Algorytm.Priorytet < ((PlaceModule.DefinicjaElementuRow)this.Element.Definicja).Algorytm.Priorytet))
                                                 {
-                                                    NaliczanieUrlop.AddWgŹródła(potrąceniaDni, wypSkladnik.Element, (double)wypSkladnik.Wartosc / (double)wypSkladnik.Dni);
-                                                    string key = NaliczanieUrlop.AddWgŹródła(potrąceniaGodz, wypSkladnik.Element, (double)wypSkladnik.Wartosc / wypSkladnik.Czas.TotalHours);
+                                                    NaliczanieUrlop.AddWgŹródła(pomniejszeniaDni, wypSkladnik.Element, (double)wypSkladnik.Wartosc / (double)wypSkladnik.Dni);
+                                                    string key = NaliczanieUrlop.AddWgŹródła(pomniejszeniaGodz, wypSkladnik.Element, (double)wypSkladnik.Wartosc / wypSkladnik.Czas.TotalHours);
                                                     object[] objArray4 = new object[9]
                                                     {
                                (object) wypSkladnik.Element.Definicja.Nazwa,
@@ -1803,20 +1803,20 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                                         this.Log.WriteLine("{0}, z poprzednich: {1}/{2}={3}/godz., {4}/{5}={6}/dzień", objArray4);
                                         using (Log.Indent indent2 = this.Log.IncrementIndent())
                                         {
-                                            if (potrąceniaDni.ContainsKey(key))
+                                            if (pomniejszeniaDni.ContainsKey(key))
                                             {
                                                 object[] objArray1 = new object[2]
                                                 {
-                         potrąceniaGodz[key],
-                         potrąceniaDni[key]
+                         pomniejszeniaGodz[key],
+                         pomniejszeniaDni[key]
                                                 };
                                                 this.Log.WriteLine("aktualna: {0}/godz., {1}/dzień", objArray1);
                                                 // The higher of the past average and the current
                                                 // reduction rate is kept.
-                                                if (podstawaDni1 < potrąceniaDni[key])
-                                                    podstawaDni1 = potrąceniaDni[key];
-                                                if (podstawaGodz1 < potrąceniaGodz[key])
-                                                    podstawaGodz1 = potrąceniaGodz[key];
+                                                if (podstawaDni1 < pomniejszeniaDni[key])
+                                                    podstawaDni1 = pomniejszeniaDni[key];
+                                                if (podstawaGodz1 < pomniejszeniaGodz[key])
+                                                    podstawaGodz1 = pomniejszeniaGodz[key];
                                                 object[] objArray5 = new object[2]
                                                 {
                          (object) podstawaGodz1,
