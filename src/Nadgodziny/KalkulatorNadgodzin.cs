@@ -342,16 +342,16 @@ namespace dorbenor.timetracking.place.Nadgodziny
                     _sSw = Module.DefinicjeStref[Soneta.Kalend.DefinicjaStrefy.NSW];
                     _sPns = Module.DefinicjeStref.WgKodu["PNS"].FirstOrDefault();
 
-                    var periods = OkresyNaliczania(okres);
+                    var podokresy = OkresyNaliczania(okres);
                     var result = ZestawienieNadgodzin.Zero;
-                    foreach (var period in periods)
+                    foreach (var period in podokresy)
                     {
                         Log.WriteLine("Nadgodziny za podokres: {0} -------------------------", period);
                         using (Log.IncrementIndent())
                         {
                             var ph = Pracownik[period.To];
-                            var kalendarz1 = ph.Etat.Kalendarz;
-                            Log.WriteLine("Kalendarz: {0}", kalendarz1);
+                            var kalendarzPodokresu = ph.Etat.Kalendarz;
+                            Log.WriteLine("Kalendarz: {0}", kalendarzPodokresu);
                             var dobowe100 = KalendModule.GetInstance(kalendarz).Config.Nadgodziny.Dobowe100;
                             // From 2003, unless daily 100% is configured, daily excess goes
                             // entirely to 50% and the 50% limit is not applied. The Dobowe100
@@ -360,8 +360,8 @@ namespace dorbenor.timetracking.place.Nadgodziny
                             var b2003 = period.To >= new Date(2003, 1, 1) && !dobowe100;
                             // Each sub-period with its own overtime settings is either calculated
                             // or read from recorded zones, and the results are summed.
-                            ZestawienieNadgodzin nadgodz = kalendarz1.Nadgodziny.Rozliczaj
-                                ? LiczNadgodziny(ph, kalendarz1, period, b2003)
+                            ZestawienieNadgodzin nadgodz = kalendarzPodokresu.Nadgodziny.Rozliczaj
+                                ? LiczNadgodziny(ph, kalendarzPodokresu, period, b2003)
                                 : CzytajNadgodziny(period);
                             result += nadgodz;
                             Log.WriteLine("Nadgodziny: {0}", nadgodz);
@@ -532,8 +532,8 @@ namespace dorbenor.timetracking.place.Nadgodziny
                                         // less night hours, which move to 100%.
                                         if (date.DayOfWeek == DayOfWeek.Saturday || dzien.Definicja.Kod == "DW-5")
                                         {
-                                            var czasDnia2 = czasDnia + ndo;
-                                            if (czasDnia2 < new Time(8, 0))
+                                            var zNdo = czasDnia + ndo;
+                                            if (zNdo < new Time(8, 0))
                                             {
                                                 nadgodzin.n100 += czasDnia;
                                                 Log100(date, czasDnia);
@@ -543,7 +543,7 @@ namespace dorbenor.timetracking.place.Nadgodziny
                                                 // For example, 6h of NP plus 4h NDO gives 10h and
                                                 // ponad8 = 2h. That is 2h at 50% (less night hours)
                                                 // and 4h at 100%.
-                                                var ponad8 = czasDnia2 - new Time(8, 0);
+                                                var ponad8 = zNdo - new Time(8, 0);
                                                 // This one calendar, identified by Guid, puts only
                                                 // the time not above 8h into 100%.
                                                 if (Pracownik[date].Etat.Kalendarz.Guid ==
@@ -564,18 +564,18 @@ namespace dorbenor.timetracking.place.Nadgodziny
                                                 else if (ponad8 > Time.Zero)
                                                 {
                                                     nadgodzin.n50 += ponad8;
-                                                    var x = NocneNadgodziny(date, nadgodzin.n50, ph.Pracownik);
-                                                    nadgodzin.n50 -= x;
-                                                    Log50(date, x, "-");
-                                                    nadgodzin.n100 += x;
+                                                    var noc = NocneNadgodziny(date, nadgodzin.n50, ph.Pracownik);
+                                                    nadgodzin.n50 -= noc;
+                                                    Log50(date, noc, "-");
+                                                    nadgodzin.n100 += noc;
                                                     if (czasDnia - ponad8 > Time.Zero)
                                                     {
                                                         nadgodzin.n100 += (czasDnia - ponad8);
-                                                        Log100(date, x + (czasDnia - ponad8));
+                                                        Log100(date, noc + (czasDnia - ponad8));
                                                     }
-                                                    else if (x > Time.Zero)
+                                                    else if (noc > Time.Zero)
                                                     {
-                                                        Log100(date, x);
+                                                        Log100(date, noc);
                                                     }
                                                 } //rozliczony już wszystko (c50), zostaje tylko 100
                                                 else
@@ -734,22 +734,22 @@ namespace dorbenor.timetracking.place.Nadgodziny
         }
 
         /// <summary>
-        /// Moves night hours from 50% to 100% when flag is set; the hours moved never exceed the
+        /// Moves night hours from 50% to 100% when nocne100 is set; the hours moved never exceed the
         /// current n50.
         /// </summary>
         private static ZestawienieNadgodzin Dodaj100(PracHistoria ph, Date date,
-            ZestawienieNadgodzin nadgodzin2, bool flag)
+            ZestawienieNadgodzin nadgodzin, bool nocne100)
         {
-            if (nadgodzin2.n50 > Time.Zero & flag)
+            if (nadgodzin.n50 > Time.Zero & nocne100)
             {
-                Time noc = NocneNadgodziny(date, nadgodzin2.n50, ph.Pracownik);
-                nadgodzin2.n50 -= noc;
+                Time noc = NocneNadgodziny(date, nadgodzin.n50, ph.Pracownik);
+                nadgodzin.n50 -= noc;
                 Log50(date, noc, "-");
-                nadgodzin2.n100 += noc;
+                nadgodzin.n100 += noc;
                 Log100(date, noc);
             }
 
-            return nadgodzin2;
+            return nadgodzin;
         }
 
         /// <summary>
@@ -815,12 +815,12 @@ namespace dorbenor.timetracking.place.Nadgodziny
             for (; data <= okres.To; data += 7)
             {
                 Time norma;
-                var fromTo = new FromTo(data, data + 6);
-                FromTo fromTo2 = fromTo.Intersection(okres);
-                if (fromTo2.Days != 7)
+                var tydzien = new FromTo(data, data + 6);
+                FromTo czesc = tydzien.Intersection(okres);
+                if (czesc.Days != 7)
                 {
                     double dniRoboczych = 0;
-                    foreach (var x in fromTo2)
+                    foreach (var x in czesc)
                     {
                         if (Plan[x].Definicja.Typ == TypDnia.Normalny)
                         {
@@ -829,12 +829,12 @@ namespace dorbenor.timetracking.place.Nadgodziny
                     }
 
                     norma = normaDobowa * dniRoboczych;
-                    Log.WriteLine("{0}, brzegowy, dni pracy: {1}, norma: {2}", fromTo2, dniRoboczych, norma);
+                    Log.WriteLine("{0}, brzegowy, dni pracy: {1}, norma: {2}", czesc, dniRoboczych, norma);
                 }
                 else
                 {
                     double dniWolnych = 0;
-                    foreach (var x in fromTo2)
+                    foreach (var x in czesc)
                     {
                         if (Plan[x].Definicja.Typ == TypDnia.Swieto2)
                         {
@@ -845,7 +845,7 @@ namespace dorbenor.timetracking.place.Nadgodziny
                     if (dniWolnych <= 1)
                     {
                         norma = normaTygodniowa;
-                        Log.WriteLine("{0}, pełny, norma: {1}", fromTo2, norma);
+                        Log.WriteLine("{0}, pełny, norma: {1}", czesc, norma);
                     }
                     else
                     {
@@ -861,7 +861,7 @@ namespace dorbenor.timetracking.place.Nadgodziny
                             norma = normaTygodniowa - norma;
                         }
 
-                        Log.WriteLine("{0}, niepełny, święta: {1}, norma: {2}", fromTo2, dniWolnych, norma);
+                        Log.WriteLine("{0}, niepełny, święta: {1}, norma: {2}", czesc, dniWolnych, norma);
                     }
                 }
 
@@ -895,17 +895,17 @@ namespace dorbenor.timetracking.place.Nadgodziny
                 int dniBrzegowe = 0;
                 for (Date data = okres.From; data <= okres.To; data += 7)
                 {
-                    FromTo fromTo2 = new FromTo(data, data + 6);
-                    FromTo fromTo = fromTo2.Intersection(okres);
-                    if (fromTo.Days == 7)
+                    FromTo tydzien = new FromTo(data, data + 6);
+                    FromTo czesc = tydzien.Intersection(okres);
+                    if (czesc.Days == 7)
                     {
                         ++pełneTygodnie;
                         result += normaTygodniowa;
-                        Log.WriteLine("{0}, pełny", fromTo);
+                        Log.WriteLine("{0}, pełny", czesc);
                     }
                     else
                     {
-                        foreach (var date in fromTo)
+                        foreach (var date in czesc)
                         {
                             switch (date.DayOfWeek)
                             {
@@ -919,7 +919,7 @@ namespace dorbenor.timetracking.place.Nadgodziny
                             }
                         }
 
-                        Log.WriteLine("{0}, brzegowy dni: {1}", fromTo, dniBrzegowe);
+                        Log.WriteLine("{0}, brzegowy dni: {1}", czesc, dniBrzegowe);
                     }
                 }
 
@@ -961,12 +961,12 @@ namespace dorbenor.timetracking.place.Nadgodziny
                 {
                     double liczbaŚwiąt = 0.0;
                     Time odliczenie = Time.Zero;
-                    for (Date date3 = okres.From.FirstWeekDay; date3 <= okres.To; date3 += 7)
+                    for (Date poczatek = okres.From.FirstWeekDay; poczatek <= okres.To; poczatek += 7)
                     {
-                        var fromTo2 = new FromTo(date3, date3 + 6);
-                        FromTo fromTo = fromTo2.Intersection(okres);
+                        var tydzien = new FromTo(poczatek, poczatek + 6);
+                        FromTo czesc = tydzien.Intersection(okres);
                         int count = 0;
-                        foreach (Date date in fromTo)
+                        foreach (Date date in czesc)
                         {
                             if (date.DayOfWeek != DayOfWeek.Sunday && kalkKalend[date].Definicja.Typ == TypDnia.Swieto2)
                             {
@@ -976,10 +976,9 @@ namespace dorbenor.timetracking.place.Nadgodziny
 
                         // Before the cut-off date, at most one holiday per week is deducted. From
                         // that date on, 999 acts as no limit and is logged as such.
-                        int limitŚwiąt = fromTo.From < zniesienieLimtuŚwiąt ? 1 : 999;
+                        int limitŚwiąt = czesc.From < zniesienieLimtuŚwiąt ? 1 : 999;
                         double doLimitu = System.Math.Min(limitŚwiąt, count);
-                        object[] parametry = { fromTo, count, doLimitu, limitŚwiąt == 999 ? "brak" : limitŚwiąt.ToString() };
-                        Log.WriteLine("{0}, święta: {1}, do limitu: {2} (limit: {3})", parametry);
+                        Log.WriteLine("{0}, święta: {1}, do limitu: {2} (limit: {3})", czesc, count, doLimitu, limitŚwiąt == 999 ? "brak" : limitŚwiąt.ToString());
                         if (doLimitu > 0)
                         {
                             odliczenie += normaDobowa * doLimitu;
@@ -988,8 +987,7 @@ namespace dorbenor.timetracking.place.Nadgodziny
                     }
 
                     result -= odliczenie;
-                    object[] parametryNormy = { odliczenie + result, liczbaŚwiąt, normaDobowa, result };
-                    Log.WriteLine("Norma: {0} - {1} * {2} = {3}", parametryNormy);
+                    Log.WriteLine("Norma: {0} - {1} * {2} = {3}", odliczenie + result, liczbaŚwiąt, normaDobowa, result);
                     return result;
                 }
             }
@@ -1001,9 +999,9 @@ namespace dorbenor.timetracking.place.Nadgodziny
         /// <returns>Okres od pierwszego dnia miesiąca do ostatniego dnia miesiąca rozliczenia nadgodzin</returns>
         public static FromTo OkresRozliczaniaOkresowych(Pracownik pracownik, FromTo okres)
         {
-            var k = pracownik[okres.To].Etat.Kalendarz;
-            return OkresRozliczeniowyOkresowych(pracownik[okres.To].Etat.OkresZatrudnienia, okres, k.Nadgodziny.OdDnia,
-                k.Nadgodziny.Rocznie, k.Nadgodziny.Okres);
+            var kalendarz = pracownik[okres.To].Etat.Kalendarz;
+            return OkresRozliczeniowyOkresowych(pracownik[okres.To].Etat.OkresZatrudnienia, okres, kalendarz.Nadgodziny.OdDnia,
+                kalendarz.Nadgodziny.Rocznie, kalendarz.Nadgodziny.Okres);
         }
 
         /// <summary>
@@ -1013,19 +1011,19 @@ namespace dorbenor.timetracking.place.Nadgodziny
         /// </summary>
         internal static FromTo OkresRozliczeniowyOkresowych(FromTo okresZatrudnienia, FromTo dobowe, Date początek, bool cięcieRoczne, int miesiące)
         {
-            YearMonth p = początek == Date.Empty ? new YearMonth(1900, 1) : new YearMonth(początek);
+            YearMonth pierwszyMiesiac = początek == Date.Empty ? new YearMonth(1900, 1) : new YearMonth(początek);
             // With yearly cutting, blocks restart each January, and the result is also clipped to
             // that calendar year below.
-            if (cięcieRoczne && p.Year < dobowe.To.Year)
+            if (cięcieRoczne && pierwszyMiesiac.Year < dobowe.To.Year)
             {
-                p = new YearMonth(dobowe.To.Year, 1);
+                pierwszyMiesiac = new YearMonth(dobowe.To.Year, 1);
             }
 
             // For example, a start of 2023-03, 3 months and dobowe.To in 2023-08 give 5 months'
-            // difference, so n = 5/3+1 = 2. The end is 2023-03+6-1 = 2023-08 and the start is
+            // difference, so liczbaOkresow = 5/3+1 = 2. The end is 2023-03+6-1 = 2023-08 and the start is
             // 2023-06.
-            int n = (new YearMonth(dobowe.To) - p) / miesiące + 1;
-            YearMonth end = p + n * miesiące - 1;
+            int liczbaOkresow = (new YearMonth(dobowe.To) - pierwszyMiesiac) / miesiące + 1;
+            YearMonth end = pierwszyMiesiac + liczbaOkresow * miesiące - 1;
             YearMonth start = end - miesiące + 1;
             // The result is clipped to the employment period, so it can be shorter than whole
             // months.
@@ -1045,27 +1043,27 @@ namespace dorbenor.timetracking.place.Nadgodziny
         private Periods OkresyNaliczania(FromTo okres)
         {
             Periods result = Periods.New(okres);
-            PracHistoria? ph0 = null;
+            PracHistoria? poprzednia = null;
             foreach (var ph in Pracownik.Historia.GetIntersectedRows(okres))
             {
-                if (ph0 != null)
+                if (poprzednia != null)
                 {
                     //tylko zmiana kalendarza powoduje dodanie nowego okresu przeliczania nadgodzin
-                    var kalendarz0 = ph0.Etat.Kalendarz;
-                    var kalendarz1 = ph.Etat.Kalendarz;
-                    if (kalendarz0 != kalendarz1)
+                    var poprzedniKalendarz = poprzednia.Etat.Kalendarz;
+                    var kalendarz = ph.Etat.Kalendarz;
+                    if (poprzedniKalendarz != kalendarz)
                     {
                         // ToSamo is reached by reflection as a non-public instance method. If it
                         // cannot be found, the null result cannot be unboxed to bool and this line
                         // throws.
-                        if (!(bool) InvokeMethod(kalendarz0.Nadgodziny, "ToSamo", kalendarz1.Nadgodziny))
+                        if (!(bool) InvokeMethod(poprzedniKalendarz.Nadgodziny, "ToSamo", kalendarz.Nadgodziny))
                         {
                             result = result.Add(ph.Aktualnosc.From);
                         }
                     }
                 }
 
-                ph0 = ph;
+                poprzednia = ph;
             }
 
             return result;
@@ -1133,21 +1131,21 @@ namespace dorbenor.timetracking.place.Nadgodziny
         }
 
         /// <summary>
-        /// Takes as much of t2 as t1 can absorb. Afterwards one of them is zero and t2 holds the
+        /// Takes as much of doOdjecia as nadgodz can absorb. Afterwards one of them is zero and doOdjecia holds the
         /// part not yet consumed, so chained calls spread one amount over several categories. With
-        /// t1 2h and t2 5h, t1 becomes 0 and t2 3h.
+        /// nadgodz 2h and doOdjecia 5h, nadgodz becomes 0 and doOdjecia 3h.
         /// </summary>
-        private void PopTime(ref Time t1, ref Time t2)
+        private void PopTime(ref Time nadgodz, ref Time doOdjecia)
         {
-            if (t1 < t2)
+            if (nadgodz < doOdjecia)
             {
-                t2 = t2 - t1;
-                t1 = Time.Zero;
+                doOdjecia = doOdjecia - nadgodz;
+                nadgodz = Time.Zero;
             }
             else
             {
-                t1 = t1 - t2;
-                t2 = Time.Zero;
+                nadgodz = nadgodz - doOdjecia;
+                doOdjecia = Time.Zero;
             }
         }
 

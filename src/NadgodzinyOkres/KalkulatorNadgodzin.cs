@@ -89,7 +89,7 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
                 // applied left to right, so the part named first uses up the period surplus first
                 // and later parts get only what remains. Parts other than "50", "100" and "SW" are
                 // skipped.
-                string[] czesci = kalendarz.Nadgodziny.Bilansowanie.ToString().Split(new char[] { '_' });
+                string[] czesci = kalendarz.Nadgodziny.Bilansowanie.ToString().Split('_');
                 for (int i = 0; i < czesci.Length; i++)
                 {
                     string czesc = czesci[i];
@@ -287,16 +287,16 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
         /// </summary>
         private Time DoRozliczenia(FromTo okres, Time doRozliczenia)
         {
-            Time time = Time.Zero;
+            Time suma = Time.Zero;
             this.Praca.LoadOkres(okres);
             foreach (Date date in okres)
             {
                 Dzien dzien = this.Praca[date];
-                time = time + Tools.GetNPTimeRozliczeniaDobowe(dzien, this.Praca.Pracownik.Session);
+                suma = suma + Tools.GetNPTimeRozliczeniaDobowe(dzien, this.Praca.Pracownik.Session);
             }
-            if (!(time > doRozliczenia))
+            if (!(suma > doRozliczenia))
             {
-                return time;
+                return suma;
             }
 
             return doRozliczenia;
@@ -308,7 +308,7 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
         /// </summary>
         private Time DoWDniaWolena(FromTo okres, Time doRozliczenia)
         {
-            Time time = Time.Zero;
+            Time suma = Time.Zero;
             this.Praca.LoadOkres(okres);
             foreach (Date date in okres)
             {
@@ -327,12 +327,12 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
                     {
                         continue;
                     }
-                    time = time + strefa.Czas;
+                    suma = suma + strefa.Czas;
                 }
             }
-            if (!(time > doRozliczenia))
+            if (!(suma > doRozliczenia))
             {
-                return time;
+                return suma;
             }
 
             return doRozliczenia;
@@ -351,7 +351,6 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
 
         public ZestawienieNadgodzin Nadgodziny(FromTo okres)
         {
-            ZestawienieNadgodzin result;
             try
             {
                 base.Log.WriteLine("-----------------------------------------------------------------------");
@@ -369,9 +368,9 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
                     // The period is split wherever the working-time calendar changes with
                     // different overtime rules. Each part is calculated on its own calendar and
                     // the results are added up.
-                    Periods periods = this.OkresyNaliczania(okres);
+                    Periods podokresy = this.OkresyNaliczania(okres);
                     ZestawienieNadgodzin razem = ZestawienieNadgodzin.Zero;
-                    foreach (FromTo podokres in periods)
+                    foreach (FromTo podokres in podokresy)
                     {
                         base.Log.WriteLine("Nadgodziny za podokres: {0} -------------------------", new object[] { podokres });
                         using (base.Log.IncrementIndent())
@@ -392,8 +391,7 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
                         }
                     }
                     base.Log.WriteLine("Razem nadgodziny: {0}", new object[] { razem });
-                    result = razem;
-                    return result;
+                    return razem;
                 }
             }
             finally
@@ -419,15 +417,15 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
         /// </summary>
         private static Time NocneNadgodziny(Date date, Time n50, Pracownik prac)
         {
-            Time time = NocneWylicz.NocneNadgodziny(new FromTo(date, date), prac);
-            if (Time.ZeroOrEmpty(time))
+            Time nocne = NocneWylicz.NocneNadgodziny(new FromTo(date, date), prac);
+            if (Time.ZeroOrEmpty(nocne))
             {
                 return Time.Zero;
             }
 
-            if (!(time > n50))
+            if (!(nocne > n50))
             {
-                return time;
+                return nocne;
             }
             return n50;
         }
@@ -438,7 +436,7 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
             Log.Indent indent = base.Log.IncrementIndent();
             try
             {
-                TimeTrackinPlaceConfig timeTrackinPlaceConfig = new TimeTrackinPlaceConfig(ph.Session);
+                TimeTrackinPlaceConfig config = new TimeTrackinPlaceConfig(ph.Session);
                 bool nocne100 = base.Module.Config.Nadgodziny.Nocne100;
                 bool priorytetDobowych = base.Module.Config.Nadgodziny.PriorytetDobowychWDniWolne;
                 Time limit50 = kalendarz.Nadgodziny.Nadgodz50;
@@ -541,7 +539,7 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
                                     }
                                     // With the "do not convert" Saturday setting, all such time is
                                     // paid at 100%.
-                                    if (timeTrackinPlaceConfig.NadgodzinySobotaRozliczenie == Enum.NadgodzinySobotaRozliczenie.Zawsze100)
+                                    if (config.NadgodzinySobotaRozliczenie == Enum.NadgodzinySobotaRozliczenie.Zawsze100)
                                     {
                                         zestawienieNadgodzin.n100 += czas;
                                         Log100(date, czas, "");
@@ -742,21 +740,21 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
         }
 
         /// <summary>
-        /// Moves night hours from 50% to 100% only when 50% is positive and the flag is set.
+        /// Moves night hours from 50% to 100% only when 50% is positive and nocne100 is set.
         /// Otherwise the value comes back unchanged.
         /// </summary>
-        private static ZestawienieNadgodzin Dodaj100(PracHistoria ph, Date date, ZestawienieNadgodzin nadgodzin2, bool flag)
+        private static ZestawienieNadgodzin Dodaj100(PracHistoria ph, Date date, ZestawienieNadgodzin nadgodzin, bool nocne100)
         {
-            if (!(nadgodzin2.n50 > Time.Zero & flag))
+            if (!(nadgodzin.n50 > Time.Zero & nocne100))
             {
-                return nadgodzin2;
+                return nadgodzin;
             }
-            Time time = KalkulatorNadgodzin.NocneNadgodziny(date, nadgodzin2.n50, ph.Pracownik);
-            nadgodzin2.n50 -= time;
-            Log50(date, time, "-");
-            nadgodzin2.n100 += time;
-            Log100(date, time, "");
-            return nadgodzin2;
+            Time noc = KalkulatorNadgodzin.NocneNadgodziny(date, nadgodzin.n50, ph.Pracownik);
+            nadgodzin.n50 -= noc;
+            Log50(date, noc, "-");
+            nadgodzin.n100 += noc;
+            Log100(date, noc, "");
+            return nadgodzin;
         }
 
         /// <summary>
@@ -770,7 +768,7 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
             using (base.Log.IncrementIndent())
             {
                 base.Log.WriteLine("Algorytm: {0}", new object[] { kalendarz.Nadgodziny.AlgorytmTygodniowa });
-                Time time;
+                Time norma;
                 AlgorytmNorma algorytmTygodniowa = kalendarz.Nadgodziny.AlgorytmTygodniowa;
                 if (algorytmTygodniowa == AlgorytmNorma.NT)
                 {
@@ -778,11 +776,11 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
                     base.Log.WriteLine("Norma: {0}", new object[] { normaPlanu });
                     Time normaNieobecnosci = this.WyliczNormęZaOkresNieobecności(ph, kalendarz, okres);
                     base.Log.WriteLine("Norma w okresie nieobecności: {0}", new object[] { normaNieobecnosci });
-                    time = (normaPlanu > normaNieobecnosci ? normaPlanu - normaNieobecnosci : Time.Zero);
+                    norma = (normaPlanu > normaNieobecnosci ? normaPlanu - normaNieobecnosci : Time.Zero);
                 }
                 else if (algorytmTygodniowa != AlgorytmNorma.TNDO)
                 {
-                    time = Time.Empty;
+                    norma = Time.Empty;
                 }
                 else
                 {
@@ -790,10 +788,10 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
                     base.Log.WriteLine("Norma: {0}", new object[] { normaTygodniowa });
                     Time normaNieobecnosci = this.WyliczNormęZaOkresNieobecności(ph, kalendarz, okres);
                     base.Log.WriteLine("Norma w okresie nieobecności: {0}", new object[] { normaNieobecnosci });
-                    time = (normaTygodniowa > normaNieobecnosci ? normaTygodniowa - normaNieobecnosci : Time.Zero);
+                    norma = (normaTygodniowa > normaNieobecnosci ? normaTygodniowa - normaNieobecnosci : Time.Zero);
                 }
-                base.Log.WriteLine("Norma średniotygodniowa: {0}", new object[] { time });
-                return time;
+                base.Log.WriteLine("Norma średniotygodniowa: {0}", norma);
+                return norma;
             }
         }
 
@@ -1026,26 +1024,26 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
         internal static FromTo OkresRozliczeniowyOkresowych(FromTo okresZatrudnienia, FromTo dobowe, Date początek, bool cięcieRoczne, int miesiące)
         {
             // With no start date, blocks count from January 1900.
-            YearMonth yearMonth = (początek == Date.Empty ? new YearMonth(1900, 1) : new YearMonth(początek));
+            YearMonth pierwszyMiesiac = (początek == Date.Empty ? new YearMonth(1900, 1) : new YearMonth(początek));
             // With yearly cut, blocks restart each January of the end year, so no period crosses a
             // year boundary.
-            if (cięcieRoczne && yearMonth.Year < dobowe.To.Year)
+            if (cięcieRoczne && pierwszyMiesiac.Year < dobowe.To.Year)
             {
-                yearMonth = new YearMonth(dobowe.To.Year, 1);
+                pierwszyMiesiac = new YearMonth(dobowe.To.Year, 1);
             }
-            int to = (new YearMonth(dobowe.To) - yearMonth) / miesiące + 1;
-            YearMonth koniec = yearMonth + to * miesiące - 1;
-            FromTo fromTo = new FromTo((koniec - miesiące + 1).FirstDay, koniec.LastDay) * okresZatrudnienia;
+            int liczbaOkresow = (new YearMonth(dobowe.To) - pierwszyMiesiac) / miesiące + 1;
+            YearMonth koniec = pierwszyMiesiac + liczbaOkresow * miesiące - 1;
+            FromTo wynik = new FromTo((koniec - miesiące + 1).FirstDay, koniec.LastDay) * okresZatrudnienia;
             if (cięcieRoczne)
             {
-                fromTo = fromTo * FromTo.Year(dobowe.To);
+                wynik = wynik * FromTo.Year(dobowe.To);
             }
-            return fromTo;
+            return wynik;
         }
 
         private Periods OkresyNaliczania(FromTo okres)
         {
-            Periods periods = Periods.New(okres);
+            Periods podokresy = Periods.New(okres);
             PracHistoria poprzednia = null;
             foreach (PracHistoria historia in this.Pracownik.Historia.GetIntersectedRows(okres))
             {
@@ -1054,11 +1052,11 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
                 // cannot be found, InvokeMethod returns null and the cast to bool throws.
                 if (poprzednia != null && poprzednia.Etat.Kalendarz != historia.Etat.Kalendarz && !(bool)KalkulatorNadgodzin.InvokeMethod(poprzednia.Etat.Kalendarz.Nadgodziny, "ToSamo", new object[] { historia.Etat.Kalendarz.Nadgodziny }))
                 {
-                    periods = periods.Add(historia.Aktualnosc.From);
+                    podokresy = podokresy.Add(historia.Aktualnosc.From);
                 }
                 poprzednia = historia;
             }
-            return periods;
+            return podokresy;
         }
 
         /// <summary>
@@ -1127,19 +1125,19 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
         }
 
         /// <summary>
-        /// Takes t2 out of t1 as far as t1 reaches and keeps what is left of t2 for the next
-        /// bucket. Example: t1 2h, t2 3h gives t1 0 and t2 1h.
+        /// Takes doOdjecia out of nadgodz as far as nadgodz reaches and keeps what is left of doOdjecia for the next
+        /// bucket. Example: nadgodz 2h, doOdjecia 3h gives nadgodz 0 and doOdjecia 1h.
         /// </summary>
-        private void PopTime(ref Time t1, ref Time t2)
+        private void PopTime(ref Time nadgodz, ref Time doOdjecia)
         {
-            if (t1 < t2)
+            if (nadgodz < doOdjecia)
             {
-                t2 = t2 - t1;
-                t1 = Time.Zero;
+                doOdjecia = doOdjecia - nadgodz;
+                nadgodz = Time.Zero;
                 return;
             }
-            t1 = t1 - t2;
-            t2 = Time.Zero;
+            nadgodz = nadgodz - doOdjecia;
+            doOdjecia = Time.Zero;
         }
 
         private ZestawienieNadgodzin Rozliczanie(Kalendarz kalendarz, ZestawienieNadgodzin dobowe, Time doRozliczenia, bool b2003)
@@ -1273,24 +1271,24 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
             {
                 return this.Praca.NormaNie(okres).Czas;
             }
-            Time time = this._service.WyliczNormęZaOkresNieobecności(ph, kalendarz, this.Praca, okres);
-            if (!(time != Time.Empty))
+            Time normaNieobecnosci = this._service.WyliczNormęZaOkresNieobecności(ph, kalendarz, this.Praca, okres);
+            if (!(normaNieobecnosci != Time.Empty))
             {
                 return this.Praca.NormaNie(okres).Czas;
             }
-            return time;
+            return normaNieobecnosci;
         }
 
         private Time WyliczPodstawęZaOkres(PracHistoria ph, Kalendarz kalendarz, FromTo okres, out Time bezdopłaty)
         {
-            Time time = Time.Empty;
+            Time podstawa = Time.Empty;
             bezdopłaty = Time.Zero;
             // The extended service can supply the whole base. Its value then replaces the computed
             // time, and bezdopłaty stays zero.
-            IKalkulatorNadgodzinService2 kalkulatorNadgodzinService2 = this._service as IKalkulatorNadgodzinService2;
-            if (kalkulatorNadgodzinService2 != null)
+            IKalkulatorNadgodzinService2 service2 = this._service as IKalkulatorNadgodzinService2;
+            if (service2 != null)
             {
-                time = kalkulatorNadgodzinService2.WyliczPodstawęZaOkres(ph, kalendarz, this.Praca, okres);
+                podstawa = service2.WyliczPodstawęZaOkres(ph, kalendarz, this.Praca, okres);
             }
             Time strefyZwp = Time.Zero;
             foreach (Dzien dzien in this.Praca[okres])
@@ -1301,11 +1299,11 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
                 }
                 strefyZwp = strefyZwp + dzien.Where<IStrefaExt>((x) => x.Definicja.Kod.Equals("ZWP", StringComparison.Ordinal)).Aggregate<IStrefaExt, Time>(Time.Zero, (Time z, IStrefaExt zwp) => z + zwp.Czas);
             }
-            if (time == Time.Empty)
+            if (podstawa == Time.Empty)
             {
-                time = this.Praca.Praca(okres).Czas;
+                podstawa = this.Praca.Praca(okres).Czas;
                 Odchylka odchylka = this.Praca.Odchylki(okres);
-                base.Log.WriteLine("Rzeczywisty czas pracy:       {0}", new object[] { time });
+                base.Log.WriteLine("Rzeczywisty czas pracy:       {0}", podstawa);
                 base.Log.WriteLine("W tym:");
                 base.Log.WriteLine(" * niewliczany do nadgodzin:  {0}", new object[] { odchylka.NiewliczaneDoNadgodzin });
                 base.Log.WriteLine(" * bez dopłaty do nadgodzin:  {0}", new object[] { odchylka.BezDopłatyDoNadgodzin });
@@ -1315,11 +1313,11 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
                 // Base = actual work + transfers in - transfers out - time excluded from overtime
                 // + ZWP zones. Time without supplement stays in the base and is returned
                 // separately so it can be taken from the surplus later.
-                time = time + odchylka.ZPrzeniesienia - odchylka.DoPrzeniesienia - odchylka.NiewliczaneDoNadgodzin + strefyZwp;
+                podstawa = podstawa + odchylka.ZPrzeniesienia - odchylka.DoPrzeniesienia - odchylka.NiewliczaneDoNadgodzin + strefyZwp;
                 bezdopłaty = odchylka.BezDopłatyDoNadgodzin;
             }
-            base.Log.WriteLine("Całkowity czas pracy: {0}", new object[] { time });
-            return time;
+            base.Log.WriteLine("Całkowity czas pracy: {0}", podstawa);
+            return podstawa;
         }
 
         /// <summary>
