@@ -1020,8 +1020,8 @@ namespace dorbenor.timetracking.place.Nadgodziny
             }
 
             // For example, a start of 2023-03, 3 months and dobowe.To in 2023-08 give 5 months'
-            // difference, so liczbaOkresow = 5/3+1 = 2. The end is 2023-03+6-1 = 2023-08 and the start is
-            // 2023-06.
+            // difference, so liczbaOkresow = 5/3+1 = 2. The end is 2023-03+6-1 = 2023-08 and the
+            // start is 2023-06.
             int liczbaOkresow = (new YearMonth(dobowe.To) - pierwszyMiesiac) / miesiące + 1;
             YearMonth end = pierwszyMiesiac + liczbaOkresow * miesiące - 1;
             YearMonth start = end - miesiące + 1;
@@ -1131,9 +1131,9 @@ namespace dorbenor.timetracking.place.Nadgodziny
         }
 
         /// <summary>
-        /// Takes as much of doOdjecia as nadgodz can absorb. Afterwards one of them is zero and doOdjecia holds the
-        /// part not yet consumed, so chained calls spread one amount over several categories. With
-        /// nadgodz 2h and doOdjecia 5h, nadgodz becomes 0 and doOdjecia 3h.
+        /// Takes as much of doOdjecia as nadgodz can absorb. Afterwards one of them is zero and
+        /// doOdjecia holds the part not yet consumed, so chained calls spread one amount over several
+        /// categories. With nadgodz 2h and doOdjecia 5h, nadgodz becomes 0 and doOdjecia 3h.
         /// </summary>
         private void PopTime(ref Time nadgodz, ref Time doOdjecia)
         {

@@ -1125,8 +1125,9 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
         }
 
         /// <summary>
-        /// Takes doOdjecia out of nadgodz as far as nadgodz reaches and keeps what is left of doOdjecia for the next
-        /// bucket. Example: nadgodz 2h, doOdjecia 3h gives nadgodz 0 and doOdjecia 1h.
+        /// Takes doOdjecia out of nadgodz as far as nadgodz reaches and keeps what is left of
+        /// doOdjecia for the next bucket. Example: nadgodz 2h, doOdjecia 3h gives nadgodz 0 and
+        /// doOdjecia 1h.
         /// </summary>
         private void PopTime(ref Time nadgodz, ref Time doOdjecia)
         {

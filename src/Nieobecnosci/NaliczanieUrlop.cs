@@ -642,7 +642,8 @@ namespace dorbenor.timetracking.place.Nieobecnosci
             razemCzasprzepracowany = Soneta.Types.Time.Zero;
             // Walks back one calendar month at a time, starting from the month before
             // StartNaliczania. A month counts towards maxMies only if at least one element in it
-            // was included (miesiacWliczony). A month with no included elements does not use up a slot.
+            // was included (miesiacWliczony). A month with no included elements does not use up a
+            // slot.
             while (max < maxMies)
             {
                 miesiac = miesiac.AddMonths(-1);

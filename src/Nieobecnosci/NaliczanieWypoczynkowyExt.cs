@@ -421,8 +421,8 @@ namespace dorbenor.timetracking.place.Nieobecnosci
 
                 mies++;
             }
-            // This keeps the unadjusted hours so the log can show the sum as przepracowanyBezStref + zones =
-            // total.
+            // This keeps the unadjusted hours so the log can show the sum as przepracowanyBezStref +
+            // zones = total.
             Time przepracowanyBezStref = przepracowany;
             przepracowany = przepracowany + totalStrefyWliczane;
             // The per-hour basis is pczas over the adjusted hours. For example, pczas 4800 with
