@@ -179,9 +179,9 @@ namespace dorbenor.timetracking.place.Nadgodziny
             }
 
             Time norma = Norma(ph, kalendarz, okres);
-            Time limit = Podstawa(ph, kalendarz, okres, dobowe, out Time bezdopłaty);
+            Time podstawa = Podstawa(ph, kalendarz, okres, dobowe, out Time bezdopłaty);
 
-            Time zwp = Time.Zero;
+            Time np = Time.Zero;
             foreach (Date d in okres)
             {
                 Dzien dr = Praca[d];
@@ -190,10 +190,10 @@ namespace dorbenor.timetracking.place.Nadgodziny
                 // day has none.
                 if (dr.Count(x => x.Definicja.Kod == "NP_") > 0)
                 {
-                    zwp -= dr.Where(x => x.Definicja.Kod == "NP_").Aggregate(Time.Zero, (z, zwp) => z + zwp.Czas);
+                    np -= dr.Where(x => x.Definicja.Kod == "NP_").Aggregate(Time.Zero, (z, zwp) => z + zwp.Czas);
                 }
             }
-            limit += zwp;
+            podstawa += np;
             
             var wynik = dobowe;
 
@@ -203,7 +203,7 @@ namespace dorbenor.timetracking.place.Nadgodziny
             {
                 // The periodic excess is never negative: worked time below the norm yields zero,
                 // not a deficit.
-                Time doRozliczenia = limit > norma ? limit - norma : Time.Zero;
+                Time doRozliczenia = podstawa > norma ? podstawa - norma : Time.Zero;
                 wynik = Bilansowanie(kalendarz, wynik, ref doRozliczenia);
                 // Hours worked without overtime pay come off the excess after balancing, so they
                 // never reduce the daily categories.
@@ -286,10 +286,10 @@ namespace dorbenor.timetracking.place.Nadgodziny
             {
                 if (Praca[d].Definicja.Typ != TypDnia.Normalny)
                 {
-                    var strefy = Praca.Pracownik.DniPracy[d];
-                    if (strefy != null)
+                    var dzienPracy = Praca.Pracownik.DniPracy[d];
+                    if (dzienPracy != null)
                     {
-                        foreach (var dp in strefy.Strefy)
+                        foreach (var dp in dzienPracy.Strefy)
                         {
                             if (dp.Definicja.Kod != "NP" && dp.Definicja.Wchodzi)
                             {
@@ -513,10 +513,10 @@ namespace dorbenor.timetracking.place.Nadgodziny
                             if (dzien.Definicja.Typ != TypDnia.Normalny) //wszystkie nadgodziny w dzień wolny / święto
                             {
                                 czasDnia = Time.Zero;
-                                var strefy = ph.Pracownik.DniPracy[date];
-                                if (strefy != null)
+                                var dzienPracy = ph.Pracownik.DniPracy[date];
+                                if (dzienPracy != null)
                                 {
-                                    foreach (var dp in strefy.Strefy)
+                                    foreach (var dp in dzienPracy.Strefy)
                                     {
                                         if (dp.Definicja.Kod == "NP")
                                         {

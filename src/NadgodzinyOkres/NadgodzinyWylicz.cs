@@ -327,7 +327,7 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
             Time nocLimit;
             FromTimes nocOkres;
             InitNocneNadgodziny(ph, out nocLimit, out nocOkres);
-            Time zero = Time.Zero;
+            Time razem = Time.Zero;
             Date date = okres.From;
             while (date <= okres.To)
             {
@@ -345,9 +345,9 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
                                 fromTimes = fromTimes.Add(new FromTime(strefaPracy.OdGodziny, strefaPracy.Czas));
                         }
                     }
-                    Time time = fromTimes.Intersection(nocOkres).Time;
-                    Time curr = time > nocLimit ? nocLimit : time;
-                    zero += curr;
+                    Time noc = fromTimes.Intersection(nocOkres).Time;
+                    Time curr = noc > nocLimit ? nocLimit : noc;
+                    razem += curr;
                     if (curr > Time.Zero)
                         Log(date, curr);
                     ++date;
@@ -355,7 +355,7 @@ namespace dorbenor.timetracking.place.NadgodzinyOkres
                 else
                     ++date;
             }
-            return zero;
+            return razem;
         }
 
         public static void Log(Date data, Time czasNocne)

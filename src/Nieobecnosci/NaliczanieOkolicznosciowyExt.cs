@@ -306,22 +306,22 @@ namespace dorbenor.timetracking.place.Nieobecnosci
         /// </summary>
         private CzasDni DoliczGodzinyPracyUbs(FromTo okres, int maxMies, Time czasOrginalny)
         {
-            YearMonth yearMonth1 = okres.ToYearMonth();
-            Time zero = Time.Zero;
+            YearMonth miesiac = okres.ToYearMonth();
+            Time strefyDodatkowe = Time.Zero;
             Dictionary<YearMonth, Time> dictionary = new Dictionary<YearMonth, Time>()
             {
               {
-                yearMonth1,
+                miesiac,
                 Time.Zero
               }
             };
-            Time time;
-            foreach (Date date1 in okres)
+            Time czasDnia;
+            foreach (Date data in okres)
             {
-                DzienPracy dzienPracy = this.Pracownik.DniPracy[date1];
+                DzienPracy dzienPracy = this.Pracownik.DniPracy[data];
                 if (dzienPracy != null)
                 {
-                    time = Time.Zero;
+                    czasDnia = Time.Zero;
                     foreach (StrefaPracy strefa in dzienPracy.Strefy)
                     {
                         if (strefa != null)
@@ -330,33 +330,33 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                             // a zone with another code has no effect.
                             if (strefa.Definicja.Kod == "WP")
                             {
-                                zero -= strefa.Czas;
-                                time -= strefa.Czas;
+                                strefyDodatkowe -= strefa.Czas;
+                                czasDnia -= strefa.Czas;
                             }
                             if (strefa.Definicja.Kod == "OWP")
                             {
-                                zero += strefa.Czas;
-                                time += strefa.Czas;
+                                strefyDodatkowe += strefa.Czas;
+                                czasDnia += strefa.Czas;
                             }
                             if (strefa.Definicja.Kod == "NDO")
                             {
-                                zero += strefa.Czas;
-                                time += strefa.Czas;
+                                strefyDodatkowe += strefa.Czas;
+                                czasDnia += strefa.Czas;
                             }
                             if (strefa.Definicja.Kod == "ONG")
                             {
-                                zero -= strefa.Czas;
-                                time -= strefa.Czas;
+                                strefyDodatkowe -= strefa.Czas;
+                                czasDnia -= strefa.Czas;
                             }
                             if (strefa.Definicja.Kod == "PNDW")
                             {
-                                zero += strefa.Czas;
-                                time += strefa.Czas;
+                                strefyDodatkowe += strefa.Czas;
+                                czasDnia += strefa.Czas;
                             }
                         }
                     }
 
-                    dictionary[yearMonth1] = dictionary[yearMonth1] + time;
+                    dictionary[miesiac] = dictionary[miesiac] + czasDnia;
                 }
             }
             Log.WriteLine("");
@@ -366,35 +366,25 @@ namespace dorbenor.timetracking.place.Nieobecnosci
             {
                 foreach (KeyValuePair<YearMonth, Time> keyValuePair in dictionary)
                 {
-                    Log log = Log;
-                    string msg = "{0}: {1}";
-                    object[] objArray = new object[2];
-                    int index1 = 0;
-                    YearMonth key = keyValuePair.Key;
-                    CultureInfo culture = new CultureInfo("pl-PL");
-                    string format = (string)null;
-                    IFormatProvider provider = (IFormatProvider)culture;
-                    objArray[index1] = (object)key.ToString(format, provider);
-                    objArray[1] = (object)keyValuePair.Value;
-                    log.WriteLine(msg, objArray);
+                    Log.WriteLine("{0}: {1}", keyValuePair.Key.ToString((string)null, new CultureInfo("pl-PL")), keyValuePair.Value);
                 }
             }
-            Time time1 = czasOrginalny + zero;
-            Log.WriteLine("Razem czas przepracowany UBS: {0} + {1} = {2}", (object)czasOrginalny, (object)zero, (object)time1);
+            Time razem = czasOrginalny + strefyDodatkowe;
+            Log.WriteLine("Razem czas przepracowany UBS: {0} + {1} = {2}", czasOrginalny, strefyDodatkowe, razem);
             Log.WriteLine("");
             // A full-time day is 8 hours scaled by the employee's working-time fraction, for
             // example 8 h × 0.5 = 4 h.
-            Time time2 = new Time(8, 0) * (double)this.Pracownik[okres.From].Etat.Wymiar;
-            double num1 = 0.0;
+            Time dobaEtatu = new Time(8, 0) * (double)this.Pracownik[okres.From].Etat.Wymiar;
+            double dni = 0.0;
             // Days are the extra time divided by that daily length, rounded; for example 12 h over
             // 8 h gives 1.5, which Math.Round's default to-even mode turns into 2. With zero days
             // the result is 0.
-            if (time2 > Time.Zero)
-                num1 = System.Math.Round((double)(zero / time2), 0);
+            if (dobaEtatu > Time.Zero)
+                dni = System.Math.Round((double)(strefyDodatkowe / dobaEtatu), 0);
             // The rounded double is parsed back as text under the current culture, so a formatted
             // value such as a negative zero or a large value can affect the parse.
-            int int32 = int.Parse(num1.ToString());
-            return new CzasDni(zero, int32);
+            int liczbaDni = int.Parse(dni.ToString());
+            return new CzasDni(strefyDodatkowe, liczbaDni);
         }
 
         /// <summary>

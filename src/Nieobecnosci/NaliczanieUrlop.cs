@@ -1676,7 +1676,7 @@ namespace dorbenor.timetracking.place.Nieobecnosci
               out double podstawaGodz,
               out CzasDni praca)
             {
-                Dictionary<string, double> dictionaryDni = new Dictionary<string, double>();
+                Dictionary<string, double> wartościWgŹródła = new Dictionary<string, double>();
                 Dictionary<string, double> pomniejszeniaDni = new Dictionary<string, double>();
                 Dictionary<string, double> pomniejszeniaGodz = new Dictionary<string, double>();
                 podstawaDni = 0.0;
@@ -1734,7 +1734,7 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                                                 bool wliczany = ekwiwalent ? ((PlaceModule.WypElementRow)wypElement).Definicja.Nieobecnosci.Ekwiwalent.Typ != TypPodstawyUrlopu.Brak : ((PlaceModule.WypElementRow)wypElement).Definicja.Nieobecnosci.Urlop.Typ != TypPodstawyUrlopu.Brak;
                                                 if (wliczany)
                                                 {
-                                                    string key = NaliczanieUrlop.AddWgŹródła(dictionaryDni, wypElement, (double)wypElement.Wartosc);
+                                                    string key = NaliczanieUrlop.AddWgŹródła(wartościWgŹródła, wypElement, (double)wypElement.Wartosc);
                                                     object[] objArray4 = new object[4]
                                                     {
                              (object) wypElement.Definicja.Nazwa,
@@ -1786,18 +1786,18 @@ namespace dorbenor.timetracking.place.Nieobecnosci
                                 this.Log.WriteLine("Wyliczanie podstawy wg źródeł(porównanie wartości z poprzednich miesięcy z wartością potrąceń).");
                                 using (Log.Indent indent = this.Log.IncrementIndent())
                                 {
-                                    foreach (string key in dictionaryDni.Keys)
+                                    foreach (string key in wartościWgŹródła.Keys)
                                     {
-                                        double podstawaDni1 = dictionaryDni[key] / (double)praca.Dni;
+                                        double podstawaDni1 = wartościWgŹródła[key] / (double)praca.Dni;
                                         Soneta.Types.Time czas = praca.Czas;
-                                        double podstawaGodz1 = dictionaryDni[key] / czas.TotalHours;
+                                        double podstawaGodz1 = wartościWgŹródła[key] / czas.TotalHours;
                                         object[] objArray4 = new object[7]
                                         {
                                             (object) key,
-                                            (object) dictionaryDni[key],
+                                            (object) wartościWgŹródła[key],
                                             (object) praca.Czas,
                                             (object) podstawaGodz1,
-                                            (object) dictionaryDni[key],
+                                            (object) wartościWgŹródła[key],
                                             (object) praca.Dni,
                                             (object) podstawaDni1
                                         };
